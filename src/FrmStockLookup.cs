@@ -295,7 +295,7 @@ namespace DALNORIA.Vantage.AddIn
 				// Passes the Tag of the checked radio button: 0 begins with, 1 contains, 2 ends
 				// with. It is -1 if none is checked.
 				this.searchOption = GetSelectedRadioButton(this.grpSearchOptions);
-				DataSet dstResult = VantageDB.VantageWebSvc.LookUpTicker(txtSearch.Text, 
+				DataSet dstResult = VantageData.VantageDB.VantageWebSvc.LookUpTicker(txtSearch.Text, 
 					VantageUser.UserDetails.UserId, 1, this.searchOption);				
                 DataTable dtResult = dstResult.Tables[0];
                 DataRow aRow = null;

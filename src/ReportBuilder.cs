@@ -87,7 +87,7 @@ namespace DALNORIA.Vantage.AddIn
 		{
 			string[] args = e.Argument as string[];			
 			// Runs on the worker thread; no Excel calls belong here, only the fetch.
-			e.Result = VantageDB.FetchReportData(bwThread, int.Parse(args[0]), args[1], args[2],args[3]);	
+			e.Result = VantageData.VantageDB.FetchReportData(bwThread, int.Parse(args[0]), args[1], args[2],args[3]);	
 			
 			// A cancel during the fetch still lets the fetch return, so the result is dropped here
 			// by marking the run cancelled.

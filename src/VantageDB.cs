@@ -1068,7 +1068,7 @@ namespace DALNORIA.Vantage.AddIn
         private void UpdateValueTable(DataRow[] dictItemRows)
         {
             DataRow dictRow;
-            string formatVal = "=DALNORIA(\"{0}\"{5}\"{1}\"{5}\"{2}\"{5}\"{3}\")";
+            string formatVal = "=DALNORIA(\"{0}\"{4}\"{1}\"{4}\"{2}\"{4}\"{3}\")";
             string formatValNoDP = "=DALNORIA(\"{0}\"{3}\"{1}\"{3}\"{2}\")"; 
 
             VantageData.DTValues.Clear();
