@@ -7,8 +7,12 @@ using Xunit;
 
 namespace Vantage.Tests
 {
+    [Collection("Server")]
     public class ConnectTests
     {
+        readonly Server server;
+        public ConnectTests(Server server) { this.server = server; }
+
         static readonly string[] menuTags = { "Report List", "Report Builder", "Screen List", "Screen Builder", "Add Data Item",
             "Stock Lookup", "Templates", "Refresh Sheet", "Auto Refresh", "User Profile", "Change Password", "Help", "About VELTETRA Vantage" };
         static readonly string[] toolbarTags = { "Report List", "Report Builder", "Screen List", "Screen Builder", "Add Data Item",
@@ -33,13 +37,11 @@ namespace Vantage.Tests
                 Assert.Equal(toolbarTags.Select(t => "TB" + t), toolbar.Controls.Select(c => c.Tag));
                 Assert.True(host.App.AddIns["VELTETRA Vantage"].Installed);
 
-                // Signed in already, a click runs its job: the DCF model opens as a new workbook.
-                VantageData.VantageDB = new VantageDB();
-                VantageData.VantageDB.Initialized = true;
+                // Signed in, a click runs its job: the DCF model opens as a new workbook.
+                server.SignIn();
                 int books = host.App.Workbooks.Count;
                 ((CommandBarButton)models.Controls["DCF"]).Execute();
                 Assert.Equal(books + 1, host.App.Workbooks.Count);
-                VantageData.VantageDB = null;
             }
         }
 

@@ -9,5 +9,6 @@ work=$(mktemp -d)
 trap 'rm -rf "$work"' EXIT
 # The tests' own settings, profile and registry (the add-in's key under HKLM).
 export LANG=en_US.UTF-8 MONO_IOMAP=all XDG_DATA_HOME="$work/data" MONO_REGISTRY_PATH="$work/registry"
-cmd=(mono "$runner" tests/bin/Debug/net48/Vantage.Tests.dll -parallel none -noshadow)
+# A modal message box left open would stop the run: it is ended after 20 minutes.
+cmd=(timeout 1200 mono "$runner" tests/bin/Debug/net48/Vantage.Tests.dll -parallel none -noshadow)
 if [ -z "${DISPLAY:-}" ]; then xvfb-run -a "${cmd[@]}"; else "${cmd[@]}"; fi
