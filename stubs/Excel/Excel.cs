@@ -209,6 +209,15 @@ namespace Microsoft.Office.Interop.Excel
     {
         public object Value;
         public string Formula;
+        /// <summary>A date, held as its serial number as in Excel, and shown as a date.</summary>
+        public bool IsDate;
+
+        internal void Calculate(Worksheet ws)
+        {
+            object v = Formulas.Evaluate(ws, Formula);
+            IsDate = v is DateTime;
+            Value = IsDate ? ((DateTime)v).ToOADate() : v;
+        }
     }
 
     public class Worksheet
@@ -272,11 +281,13 @@ namespace Microsoft.Office.Interop.Excel
             if (s != null && s.StartsWith("="))
             {
                 c.Formula = s;
-                c.Value = enableCalculation ? Formulas.Evaluate(this, s) : null;
+                c.Value = null;
+                if (enableCalculation) c.Calculate(this);
             }
             else
             {
                 c.Formula = null;
+                c.IsDate = false;
                 double d;
                 if (s != null && s.Length > 0 && double.TryParse(s, NumberStyles.Any, CultureInfo.InvariantCulture, out d))
                     c.Value = d;
@@ -298,7 +309,7 @@ namespace Microsoft.Office.Interop.Excel
             foreach (long key in new List<long>(cells.Keys))
             {
                 Cell c = cells[key];
-                if (c.Formula != null) c.Value = Formulas.Evaluate(this, c.Formula);
+                if (c.Formula != null) c.Calculate(this);
             }
             Parent.Application.OnContentChanged();
         }
@@ -414,7 +425,7 @@ namespace Microsoft.Office.Interop.Excel
                 for (int c = Column; c <= Column2; c++)
                 {
                     Cell cell = ws.GetCell(r, c, false);
-                    if (cell != null && cell.Formula != null) cell.Value = Formulas.Evaluate(ws, cell.Formula);
+                    if (cell != null && cell.Formula != null) cell.Calculate(ws);
                 }
             ws.Parent.Application.OnContentChanged();
             return true;

@@ -52,8 +52,16 @@ namespace Microsoft.Office.Interop.Excel
 
         static string Str(object o) { return Convert.ToString(o, CultureInfo.InvariantCulture) ?? ""; }
 
+        /// <summary>A literal, a cell or, joined by '&amp;', their texts (a date's is its serial number).</summary>
         static object Argument(Worksheet ws, string a)
         {
+            List<string> parts = Split(a, '&');
+            if (parts.Count > 1)
+            {
+                StringBuilder text = new StringBuilder();
+                foreach (string part in parts) text.Append(Convert.ToString(Argument(ws, part), CultureInfo.InvariantCulture));
+                return text.ToString();
+            }
             a = a.Trim();
             if (a.Length >= 2 && a[0] == '"' && a[a.Length - 1] == '"') return a.Substring(1, a.Length - 2).Replace("\"\"", "\"");
             double d;
@@ -68,7 +76,9 @@ namespace Microsoft.Office.Interop.Excel
         }
 
         /// <summary>Arguments separated by ',' or ';' outside quotes.</summary>
-        static List<string> SplitArgs(string s)
+        static List<string> SplitArgs(string s) { return Split(s, ',', ';'); }
+
+        static List<string> Split(string s, params char[] separators)
         {
             List<string> list = new List<string>();
             StringBuilder cur = new StringBuilder();
@@ -76,7 +86,7 @@ namespace Microsoft.Office.Interop.Excel
             foreach (char ch in s)
             {
                 if (ch == '"') quoted = !quoted;
-                if (!quoted && (ch == ',' || ch == ';')) { list.Add(cur.ToString()); cur.Length = 0; }
+                if (!quoted && Array.IndexOf(separators, ch) >= 0) { list.Add(cur.ToString()); cur.Length = 0; }
                 else cur.Append(ch);
             }
             if (cur.Length > 0 || list.Count > 0) list.Add(cur.ToString());

@@ -223,7 +223,7 @@ namespace Microsoft.Office.Interop.Excel
                     DataGridViewCell cell = this.grid.Rows[r - 1].Cells[c - 1];
                     if (cell.IsInEditMode) continue;
                     Cell data = ws == null ? null : ws.GetCell(r, c, false);
-                    string text = data == null ? null : Convert.ToString(data.Value, CultureInfo.CurrentCulture);
+                    string text = data == null ? null : data.IsDate ? DateTime.FromOADate((double)data.Value).ToShortDateString() : Convert.ToString(data.Value, CultureInfo.CurrentCulture);
                     if ((string)cell.Value != text) { cell.Value = text; changed = true; }
                 }
             if (changed) this.grid.AutoResizeColumns(DataGridViewAutoSizeColumnsMode.AllCells);
