@@ -5,6 +5,7 @@ set -euo pipefail
 root="$(cd "$(dirname "$0")" && pwd)"
 install="$root/.run/install"
 # Mono keeps HKEY_LOCAL_MACHINE under MONO_REGISTRY_PATH: the add-in's key stays in the project.
+# US culture, which the add-in's background threads and data tables take as Excel's.
 export MONO_REGISTRY_PATH="$root/.run/registry" MONO_IOMAP=all LANG=en_US.UTF-8
 
 # Builds a project when its output is missing or older than one of its sources.
@@ -31,7 +32,13 @@ done
 mono "$excel" --register DALNORIA.TalreRio "$install"
 
 if [ -n "$ws" ]; then
-    port="$(python3 -c 'import socket; s = socket.socket(); s.bind(("127.0.0.1", 0)); print(s.getsockname()[1])')"
+    # Port 8731 when it is free, so the web server saved in the User Profile holds across starts.
+    port="$(python3 -c '
+import socket
+s = socket.socket()
+try: s.bind(("127.0.0.1", 8731))
+except OSError: s.bind(("127.0.0.1", 0))
+print(s.getsockname()[1])')"
     (cd "$(dirname "$ws")" && exec mono "$ws" "$port") &
     ws_pid=$!
     trap 'kill "$ws_pid" 2>/dev/null || true' EXIT
