@@ -1,0 +1,36 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
+
+namespace Vantage.Tests
+{
+    /// <summary>
+    /// Answers the message boxes that a job shows, as a user would, and keeps their texts (Mono's
+    /// message box is a form of its own, run modally on the same thread).
+    /// </summary>
+    public static class MessageBoxes
+    {
+        static readonly FieldInfo text = typeof(MessageBox).GetNestedType("MessageBoxForm", BindingFlags.NonPublic)
+            .GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance);
+
+        public static List<string> Answer(Action job, DialogResult answer = DialogResult.OK)
+        {
+            List<string> texts = new List<string>();
+            Timer timer = new Timer { Interval = 200 };
+            timer.Tick += (s, e) =>
+            {
+                foreach (Form box in Application.OpenForms.Cast<Form>().Where(f => f.GetType().DeclaringType == typeof(MessageBox)).ToList())
+                {
+                    texts.Add((string)text.GetValue(box));
+                    box.DialogResult = answer;
+                }
+            };
+            timer.Start();
+            try { job(); }
+            finally { timer.Stop(); timer.Dispose(); }
+            return texts;
+        }
+    }
+}
