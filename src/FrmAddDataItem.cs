@@ -672,8 +672,8 @@ namespace DALNORIA.Vantage.AddIn
         private void XL_WSRequestCancelled(object sender, EventArgs e)
         {
             // bwThread is null until Run is first pressed, and the handler stays subscribed for
-            // the life of the form.
-            if (bwThread.IsBusy)
+            // the life of the form, so a cancel of another request must pass it by.
+            if (bwThread != null && bwThread.IsBusy)
             {
                 try
                 {
