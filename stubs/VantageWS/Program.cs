@@ -24,7 +24,8 @@ namespace VantageWS
             while (true)
             {
                 HttpListenerContext context = listener.GetContext();
-                Thread thread = new Thread(() => Soap.Handle(context));
+                // A client that has gone, as a cancelled call does, ends its own request only.
+                Thread thread = new Thread(() => { try { Soap.Handle(context); } catch (Exception) { } });
                 thread.IsBackground = true;
                 thread.Start();
             }
