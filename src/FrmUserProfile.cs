@@ -6,7 +6,8 @@ using System.Windows.Forms;
 namespace DALNORIA.Vantage.AddIn
 {
     /// <summary>
-    /// Edits the user profile. OK saves it to the profile file and signs in again with it.
+    /// Edits the user profile. OK saves it to the profile file and signs in again with it; the dialog
+    /// stays open while the sign-in fails.
     /// </summary>
     [System.Runtime.InteropServices.ComVisible(false)]
     public class FrmUserProfile : System.Windows.Forms.Form
@@ -267,7 +268,8 @@ namespace DALNORIA.Vantage.AddIn
             VantageData.VantageDB.Initialized = false;
             VantageData.VantageDB.ValidateUser();
 
-            this.DialogResult = DialogResult.OK;
+            if (user.ValidUser)
+                this.DialogResult = DialogResult.OK;
         }
     }
 }

@@ -158,6 +158,8 @@ namespace DALNORIA.Vantage.AddIn
                             try
                             {
                                 HttpWebResponse httpWebResponse = (HttpWebResponse)webEx.Response;
+                                if (httpWebResponse == null)
+                                    throw;
                                 if (httpWebResponse.StatusCode == HttpStatusCode.ProxyAuthenticationRequired)
                                 {
                                     VantageUser.UserDetails.ValidProxyUser = false;

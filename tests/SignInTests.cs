@@ -1,5 +1,10 @@
+using System;
+using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
 using DALNORIA.Vantage.AddIn;
+using Microsoft.Office.Core;
 using Xunit;
 
 namespace Vantage.Tests
@@ -9,6 +14,55 @@ namespace Vantage.Tests
     {
         readonly Server server;
         public SignInTests(Server server) { this.server = server; }
+
+        const BindingFlags Private = BindingFlags.NonPublic | BindingFlags.Instance;
+
+        static T Field<T>(object form, string name)
+        {
+            return (T)form.GetType().GetField(name, Private).GetValue(form);
+        }
+
+        static void Call(object form, string handler, params object[] args)
+        {
+            form.GetType().GetMethod(handler, Private).Invoke(form, args);
+        }
+
+        /// <summary>
+        /// Runs action while a timer answers the modal windows it opens: message boxes are closed and
+        /// their texts returned; the User Profile gets user demo, the next password and the server, then OK.
+        /// </summary>
+        List<string> Answer(Action action, params string[] passwords)
+        {
+            List<string> texts = new List<string>();
+            Queue<string> next = new Queue<string>(passwords);
+            bool busy = false;
+            using (Timer timer = new Timer { Interval = 200 })
+            {
+                timer.Tick += delegate
+                {
+                    foreach (Form form in Application.OpenForms.Cast<Form>().ToArray())
+                    {
+                        if (form.GetType().Name == "MessageBoxForm")
+                        {
+                            texts.Add(Field<string>(form, "msgbox_text"));
+                            form.Close();
+                        }
+                        else if (form is FrmUserProfile && !busy && next.Count > 0)
+                        {
+                            busy = true;
+                            Field<TextBox>(form, "txtUserId").Text = "demo";
+                            Field<TextBox>(form, "txtPassword").Text = next.Dequeue();
+                            Field<TextBox>(form, "txtWebServer").Text = "localhost:" + server.Port;
+                            // Clicked after the tick, so that the timer answers the boxes the click opens.
+                            form.BeginInvoke((Action)delegate { Field<Button>(form, "btnOK").PerformClick(); busy = false; });
+                        }
+                    }
+                };
+                timer.Start();
+                action();
+            }
+            return texts;
+        }
 
         [Fact]
         public void SignInLoadsStocksItemsCategoriesCalcsScreensAndReports()
@@ -21,6 +75,116 @@ namespace Vantage.Tests
             Assert.True(VantageData.HTItemsSymbol.ContainsKey("SALES"));
             Assert.Equal("Favorites", VantageData.UserFavorites.Name);
             Assert.Contains(VantageData.HTCalcs.Values.Cast<CalcItem>(), c => c.Name == "SALESPS");
+            Assert.True(VantageData.HTScreens.ContainsKey("Profitable Large Sellers"));
+            Assert.True(VantageData.HTReports.ContainsKey("Quarterly Results"));
+        }
+
+        [Fact]
+        public void FirstClickRefusesAWrongPasswordThenSignsInLoadsListsAndRunsTheClick()
+        {
+            VantageUser.UserDetails.SetUserInfo("demo", VantageUser.UserDetails.EncryptPassword("wrong"), "localhost:" + server.Port, "", "False", "", "", "");
+            VantageUser.UserDetails.WriteUserProfile();
+            using (AddInHost host = new AddInHost())
+            {
+                VantageData.VantageDB = null;
+                int books = host.App.Workbooks.Count;
+                CommandBarPopup models = (CommandBarPopup)((CommandBarPopup)host.App.CommandBars["Worksheet Menu Bar"]
+                    .Controls["VELTETRA Vantage"]).Controls["Models"];
+                List<string> texts = Answer(delegate
+                {
+                    ((CommandBarButton)models.Controls["DCF"]).Execute();
+                    for (DateTime end = DateTime.Now.AddSeconds(30); host.App.Workbooks.Count == books && DateTime.Now < end; )
+                        Application.DoEvents();
+                }, "wrong", "demo");
+
+                // Once from the saved profile, once from the dialog, which stays open until the right one.
+                Assert.Equal(2, texts.Count(t => t.StartsWith("Invalid User Id/Password")));
+                Assert.True(VantageUser.UserDetails.ValidUser);
+                Assert.True(VantageData.VantageDB.Initialized);
+                Assert.Equal(books + 1, host.App.Workbooks.Count);
+            }
+        }
+
+        [Fact]
+        public void AnUnreachableServerIsReported()
+        {
+            VantageUser.UserDetails.SetUserInfo("demo", VantageUser.UserDetails.EncryptPassword("demo"), "localhost:1", "", "False", "", "", "");
+            VantageUser.UserDetails.WriteUserProfile();
+            List<string> texts = Answer(() => VantageData.VantageDB = new VantageDB());
+            Assert.StartsWith("Error! Connecting to Vantage Server", Assert.Single(texts));
+            Assert.False(VantageUser.UserDetails.ValidUser);
+        }
+
+        [Fact]
+        public void PartialReadTakesStocksAndItemsFromTheCachedFiles()
+        {
+            server.SignIn();
+            VantageDB db = VantageData.VantageDB;
+            VantageData.HTStocksSymbol.Clear();
+            VantageData.HTItemsSymbol.Clear();
+            Assert.True(db.ReadStockData());
+            Assert.True(db.ReadItemData());
+
+            db.RefreshUserData(false);
+            Assert.True(db.Initialized);
+            Assert.Equal("Brenmoor Industries", ((StockItem)VantageData.HTStocksSymbol["brmi"]).CompanyName);
+            Assert.True(VantageData.HTItemsSymbol.ContainsKey("SALES"));
+            Assert.NotEmpty(VantageData.UserVELTETRALists.ListOfSubCategories);
+            Assert.NotEmpty(VantageData.UserFavorites.ListOfItems);
+            Assert.All(VantageData.UserFavorites.ListOfItems.Cast<DataDictItem>(), Assert.NotNull);
+            Assert.True(VantageData.HTReports.ContainsKey("Quarterly Results"));
+        }
+
+        [Fact]
+        public void StockLookupFindsByEachOptionAndSortsByTheClickedColumn()
+        {
+            server.SignIn();
+            using (FrmStockLookup form = new FrmStockLookup())
+            {
+                ListView list = Field<ListView>(form, "lstResult");
+                Func<string, string, string[]> lookup = (option, text) =>
+                {
+                    Field<RadioButton>(form, option).Checked = true;
+                    Field<TextBox>(form, "txtSearch").Text = text;
+                    Assert.Empty(Answer(() => Call(form, "btnLookup_Click", null, EventArgs.Empty)));
+                    return list.Items.Cast<ListViewItem>().Select(i => i.Text).ToArray();
+                };
+                Assert.Empty(lookup("radContains", "zzz"));
+                Assert.Equal(new[] { "CALV", "SSCONS" }, lookup("radBeginsWith", "c"));
+                Assert.Equal(new[] { "CALV", "HLWK", "IGSOFT", "KSTL", "SECTECH", "SSCONS", "WYNL" }, lookup("radContains", "C"));
+                Assert.Equal(new[] { "BRMI", "CALV", "HLWK", "IGSOFT", "KSTL", "ORVB", "SSCONS", "TRVN" }, lookup("radEndsWith", "s"));
+                Call(form, "lstResult_ColumnClick", list, new ColumnClickEventArgs(1));
+                Assert.Equal("Brenmoor Industries", list.Items[0].SubItems[1].Text);
+                Call(form, "lstResult_ColumnClick", list, new ColumnClickEventArgs(1));
+                Assert.Equal("Torvane Motors", list.Items[0].SubItems[1].Text);
+            }
+        }
+
+        [Fact]
+        public void ChangePasswordChangesItWithTheServerAndTheProfile()
+        {
+            server.SignIn();
+            Action<string, string> change = (oldPassword, newPassword) =>
+            {
+                using (FrmChangePassword form = new FrmChangePassword())
+                {
+                    Field<TextBox>(form, "txtOldPassword").Text = oldPassword;
+                    Field<TextBox>(form, "txtNewPassword").Text = newPassword;
+                    Field<TextBox>(form, "txtConfirmPassword").Text = newPassword;
+                    Assert.Equal(new[] { "Your password has been changed." }, Answer(() => Call(form, "btnOK_Click", null, EventArgs.Empty)));
+                }
+            };
+            change("demo", "n3w");
+            try
+            {
+                Assert.Equal("N3W", VantageUser.UserDetails.DecryptPassword(VantageUser.UserDetails.Password));
+                Assert.Empty(Answer(() => server.SignIn("n3w")));
+                Assert.True(VantageUser.UserDetails.ValidUser);
+            }
+            finally
+            {
+                change("n3w", "demo");
+            }
         }
     }
 }

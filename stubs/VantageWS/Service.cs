@@ -132,7 +132,7 @@ namespace VantageWS
         {
             DataRow user = User;
             string password = DecryptPassword(newPassword);
-            if (!string.Equals(userId, Token.UserCode, StringComparison.OrdinalIgnoreCase) || password == ""
+            if (user == null || !string.Equals(userId, Token.UserCode, StringComparison.OrdinalIgnoreCase) || password == ""
                 || !string.Equals((string)user["password"], DecryptPassword(oldPassword), StringComparison.OrdinalIgnoreCase))
                 return false;
             user["password"] = password;
