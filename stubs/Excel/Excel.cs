@@ -316,7 +316,8 @@ namespace Microsoft.Office.Interop.Excel
 
         /// <summary>
         /// Pastes the clipboard at the selection: an HTML table (rows of &lt;tr&gt;, cells of
-        /// &lt;td&gt;) cell by cell, formulas as formulas, or plain text split by tabs and lines.
+        /// &lt;td&gt;) cell by cell, formulas as formulas, or plain text split by tabs and lines;
+        /// every cell of the pasted rectangle is replaced.
         /// </summary>
         public void Paste()
         {
@@ -325,12 +326,11 @@ namespace Microsoft.Office.Interop.Excel
             if (text == null) return;
             List<List<string>> rows = Html.Rows(text);
             int r0 = Selection.Row, c0 = Selection.Column, maxCol = 0;
+            foreach (List<string> cells in rows)
+                maxCol = Math.Max(maxCol, cells.Count);
             for (int r = 0; r < rows.Count; r++)
-            {
-                for (int c = 0; c < rows[r].Count; c++)
-                    SetCell(r0 + r, c0 + c, rows[r][c]);
-                maxCol = Math.Max(maxCol, rows[r].Count);
-            }
+                for (int c = 0; c < maxCol; c++)
+                    SetCell(r0 + r, c0 + c, c < rows[r].Count ? rows[r][c] ?? "" : "");
             if (rows.Count > 0 && maxCol > 0)
             {
                 Range pasted = new Range(this, r0, c0, r0 + rows.Count - 1, c0 + maxCol - 1);

@@ -96,13 +96,13 @@ namespace Microsoft.Office.Interop.Excel
 
     public static class Html
     {
-        static readonly Regex row = new Regex(@"<tr[^>]*>(.*?)</tr>", RegexOptions.IgnoreCase | RegexOptions.Singleline);
-        static readonly Regex cell = new Regex(@"<t[dh]([^>]*)>(.*?)</t[dh]>", RegexOptions.IgnoreCase | RegexOptions.Singleline);
+        static readonly Regex row = new Regex(@"<tr[^>]*>(.*?)</tr>|<br[^>]*>(\s*</br>)?", RegexOptions.IgnoreCase | RegexOptions.Singleline);
+        static readonly Regex cell = new Regex(@"<t[dh]([^>]*)>(.*?)(?:</t[dh]>|(?=<t[dh][\s>])|$)", RegexOptions.IgnoreCase | RegexOptions.Singleline);
         static readonly Regex tag = new Regex(@"<[^>]+>");
 
         /// <summary>
-        /// The cells of an HTML table, or of tab- and line-separated text; the cells that a rowspan
-        /// or colspan covers stay empty, as in Excel.
+        /// The cells of HTML tables, or of tab- and line-separated text; the cells that a rowspan
+        /// or colspan covers stay empty and a line break between tables is an empty row, as in Excel.
         /// </summary>
         public static List<List<string>> Rows(string text)
         {
@@ -113,6 +113,7 @@ namespace Microsoft.Office.Interop.Excel
                 for (int r = 0; r < trs.Count; r++)
                 {
                     while (rows.Count <= r) rows.Add(new List<string>());
+                    if (!trs[r].Groups[1].Success) continue;
                     int c = 0;
                     foreach (Match m in cell.Matches(trs[r].Groups[1].Value))
                     {
