@@ -136,18 +136,19 @@ namespace Vantage.Tests
                 ws.Cells(1, 1).Value2 = "BRMI";
                 ws.Cells(2, 1).Value2 = "ORVB";
                 ws.Range["A1", "A2"].Select();
-                FrmAddDataItem form = new FrmAddDataItem();
-                form.Show();
-                Field<TextBox>(form, "txtDataItem").Text = "SALES";
-                Field<TextBox>(form, "txtTarget").Text = "C2";
-                Field<CheckBox>(form, "chkHeading").Checked = true;
-                Field<Button>(form, "btnOk").PerformClick();
-                for (int i = 0; i < 300 && ws.Cells(2, 3).Formula == ""; i++)
+                using (FrmAddDataItem form = new FrmAddDataItem())
                 {
-                    System.Windows.Forms.Application.DoEvents();
-                    Thread.Sleep(100);
+                    form.Show();
+                    Field<TextBox>(form, "txtDataItem").Text = "SALES";
+                    Field<TextBox>(form, "txtTarget").Text = "C2";
+                    Field<CheckBox>(form, "chkHeading").Checked = true;
+                    Field<Button>(form, "btnOk").PerformClick();
+                    for (int i = 0; i < 300 && ws.Cells(2, 3).Formula == ""; i++)
+                    {
+                        System.Windows.Forms.Application.DoEvents();
+                        Thread.Sleep(100);
+                    }
                 }
-                form.Hide();
 
                 string f = "=DALNORIA(\"SALES\",\"{0}\",\"CA-{1}\")";
                 Assert.Equal(new[] { "Sales", "Sales", string.Format(f, "BRMI", 2), string.Format(f, "ORVB", 2),
@@ -162,12 +163,14 @@ namespace Vantage.Tests
         public void CancelOnTheProgressWindowPassesAnAddDataItemFormThatHasNotRun()
         {
             server.SignIn();
-            FrmAddDataItem form = new FrmAddDataItem();
-            XL.ShowMessage("Retrieving Data.  Please Wait", true);
-            FrmMessage progress = (FrmMessage)typeof(XL).GetField("frmMsg", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
-            typeof(FrmMessage).GetMethod("pictCancel_Click", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(progress, new object[] { null, EventArgs.Empty });
-            XL.HideMessage();
-            Assert.True(progress.Cancelled);
+            using (new FrmAddDataItem())
+            {
+                XL.ShowMessage("Retrieving Data.  Please Wait", true);
+                FrmMessage progress = (FrmMessage)typeof(XL).GetField("frmMsg", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+                typeof(FrmMessage).GetMethod("pictCancel_Click", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(progress, new object[] { null, EventArgs.Empty });
+                XL.HideMessage();
+                Assert.True(progress.Cancelled);
+            }
         }
     }
 }

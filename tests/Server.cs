@@ -1,5 +1,6 @@
 using System;
 using System.Diagnostics;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using DALNORIA.Vantage.AddIn;
@@ -46,6 +47,10 @@ namespace Vantage.Tests
 
         public void Dispose()
         {
+            // The windows that jobs left open are disposed here rather than by finalizers when the
+            // test domain unloads, where Mono's would still lay out their controls.
+            foreach (System.Windows.Forms.Form form in System.Windows.Forms.Application.OpenForms.Cast<System.Windows.Forms.Form>().ToList())
+                form.Dispose();
             process.Kill();
         }
     }
