@@ -1378,6 +1378,8 @@ namespace DALNORIA.Vantage.AddIn
 		{
 			m_iScreenMode = 0;
 			MakeButtonImagesTransparent();
+			// Mono sets a grid's CurrentCell only once its window exists; the criteria tab is not shown yet.
+			IntPtr criteriaHandle = dataGridCriteria.Handle;
 			
 			// bind hard-coded tables
 			BindCriteriaDataGrid();

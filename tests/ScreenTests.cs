@@ -1,0 +1,131 @@
+using System;
+using System.Data;
+using System.Reflection;
+using System.Windows.Forms;
+using DALNORIA.Vantage.AddIn;
+using Xunit;
+
+namespace Vantage.Tests
+{
+    [Collection("Server")]
+    public class ScreenTests
+    {
+        readonly Server server;
+        public ScreenTests(Server server) { this.server = server; }
+
+        const BindingFlags Private = BindingFlags.NonPublic | BindingFlags.Instance;
+        static object Get(object o, string name) { return o.GetType().GetField(name, Private).GetValue(o); }
+        static object Call(object o, string name) { return o.GetType().GetMethod(name, Private, null, Type.EmptyTypes, null).Invoke(o, null); }
+
+        // Fills the criteria grid (item, operator index, item, 0 AND / 1 OR) and counts as the stock count does.
+        static int Count(FrmScreenBuilder frm, params object[][] rows)
+        {
+            DataTable dt = (DataTable)((DataGrid)Get(frm, "dataGridCriteria")).DataSource;
+            dt.Rows.Clear();
+            foreach (object[] r in rows)
+                dt.Rows.Add(r[0], r[1], r[2], r[3], "x", "");
+            Assert.False(((string)Call(frm, "ConstructCriteria")).StartsWith("###"));
+            Call(frm, "ConstructUniverse");
+            string where = (string)Get(frm, "strWhere"), universe = (string)Get(frm, "strUniverse");
+            string statement = "Select count(*) from x " + (where.Length > 7 ? where + " and " : " where ") + "{6027} = 1" + (universe.Length > 0 ? " and " + universe : "");
+            return VantageData.VantageDB.VantageWebSvc.ScreenCount(VantageUser.UserDetails.UserId, statement);
+        }
+
+        static int Direct(string where)
+        {
+            return VantageData.VantageDB.VantageWebSvc.ScreenCount("demo", "Select count(*) from x where (" + where + ") and {6027} = 1");
+        }
+
+        [Fact]
+        public void CriteriaWithAndOrParenthesesCalcHistoryAndUniverseCount()
+        {
+            using (AddInHost host = new AddInHost())
+            {
+                server.SignIn();
+                FrmScreenBuilder frm = new FrmScreenBuilder();
+                frm.Show();
+                Call(frm, "btnScreenMode_Click");
+                int sales = Count(frm, new object[] { "SALES", 1, "5B", 0 });
+                int eps = Count(frm, new object[] { "EPS", 0, "1.5", 0 });
+                int both = Count(frm, new object[] { "SALES", 1, "5B", 0 }, new object[] { "EPS", 0, "1.5", 0 });
+                int either = Count(frm, new object[] { "SALES", 1, "5B", 1 }, new object[] { "EPS", 0, "1.5", 0 });
+                Assert.True(0 < both && both < sales && sales < either && eps < either);
+                Assert.Equal(sales + eps - both, either);
+
+                int grouped = Count(frm, new object[] { "(SALES", 0, "1000M", 1 }, new object[] { "EPS", 0, "1)", 0 }, new object[] { "PRICE", 1, "50", 0 });
+                Assert.Equal(Direct("({6001[0]} > 1000000000 or {6003[0]} > 1) and {6020[0]} < 50"), grouped);
+                Assert.NotEqual(Direct("{6001[0]} > 1000000000 or ({6003[0]} > 1 and {6020[0]} < 50)"), grouped);
+
+                Assert.Equal(Direct("{6001[0]} / {6004[0]} > 10"), Count(frm, new object[] { "SALESPS", 0, "10", 0 }));
+                Assert.Equal(Direct("{6001[0]} > {6001[1]}"), Count(frm, new object[] { "SALES", 0, "SALES1", 0 }));
+
+                int all = Count(frm);
+                ((TextBox)Get(frm, "txtSymbol")).Text = "BRMI, CALV";
+                Call(frm, "btnExclude_Click");
+                Assert.Equal(all - 2, Count(frm));
+                ((TextBox)Get(frm, "txtSymbol")).Text = "ORVB, HLWK";
+                Call(frm, "btnInclude_Click");
+                Assert.Equal(2, Count(frm));
+                frm.Dispose();
+            }
+        }
+
+        [Fact]
+        public void RunWritesTopStocksSortedAtTheTargetCellAndSaveReloadsInTheBuilder()
+        {
+            using (AddInHost host = new AddInHost())
+            {
+                server.SignIn();
+                FrmScreenBuilder frm = new FrmScreenBuilder();
+                frm.Show();
+                Assert.Equal(new[] { "SYMBOL", "CONAME" }, new[] { ((ListView)Get(frm, "lstRepItems")).Items[0].Text, ((ListView)Get(frm, "lstRepItems")).Items[1].Text });
+                ((TextBox)Get(frm, "txtItemSymbol")).Text = "SALES1";
+                Call(frm, "btnAddItem_Click");
+                DataTable sort = (DataTable)((DataGrid)Get(frm, "dataGridLayoutSort")).DataSource;
+                sort.Rows[0]["SortItem"] = "SALES1";
+                sort.Rows[0]["SortOrders"] = 1;
+                ((ComboBox)Get(frm, "cmbTop")).SelectedIndex = 1;
+                ((NumericUpDown)Get(frm, "cmbNumRows")).Value = 3;
+                ((TextBox)Get(frm, "txtTargetCell")).Text = "B2";
+                ((TextBox)Get(frm, "txtSymbol")).Text = "QRWE";
+                Call(frm, "btnExclude_Click");
+
+                bool done = false;
+                ScreenBuilder.Screen.RunScreenCompleted += (s, e) => done = true;
+                frm.GetType().GetMethod("btnRun_Click", Private).Invoke(frm, new object[] { null, EventArgs.Empty });
+                for (int i = 0; i < 300 && !done; i++) { Application.DoEvents(); System.Threading.Thread.Sleep(50); }
+                Assert.True(done);
+
+                var sheet = (Microsoft.Office.Interop.Excel.Worksheet)host.App.ActiveSheet;
+                Assert.Equal("Symbol", sheet.Cells(2, 2).Value2);
+                DataTable expected = VantageData.VantageDB.VantageWebSvc.ScreenRun("demo", 0,
+                    "Select top 3 isnull(convert(varchar(10), ({6160})),'N/A') from x where {6162} not in (1006) and {6027} = 1 order by {6001[1]} DESC").Tables[0];
+                for (int r = 0; r < 3; r++)
+                    Assert.Equal(expected.Rows[r][0], sheet.Cells(3 + r, 2).Value2);
+                Assert.Null(sheet.Cells(6, 2).Value2);
+
+                string name = "Test screen " + Guid.NewGuid().ToString("N");
+                bool added = false;
+                frm.NewScreen += s => added = true;
+                frm.Screen = new ScreenList(0, name, "Top sellers", "0");
+                object[] args = { name, "Top sellers", null };
+                Assert.True((bool)frm.GetType().GetMethod("Save", Private).Invoke(frm, args), (string)args[2]);
+                ScreenList saved = (ScreenList)VantageData.HTScreens[name];
+                Assert.True(added && saved.ItemId > 0);
+                frm.Dispose();
+
+                FrmScreenBuilder edit = new FrmScreenBuilder();
+                edit.ScreenData = VantageData.VantageDB.VantageWebSvc.GetScreenData(saved.ItemId);
+                edit.Screen = saved;
+                edit.Show();
+                Assert.Equal(3, ((ListView)Get(edit, "lstRepItems")).Items.Count);
+                Assert.Equal("QRWE", ((ListBox)Get(edit, "lstExclude")).Items[0]);
+                Assert.Equal(3m, ((NumericUpDown)Get(edit, "cmbNumRows")).Value);
+                Assert.Equal("SALES1", ((DataTable)((DataGrid)Get(edit, "dataGridLayoutSort")).DataSource).Rows[0]["SortItem"]);
+                edit.Dispose();
+                Assert.True(VantageData.VantageDB.VantageWebSvc.ScreenDelete(saved.ItemId));
+                VantageData.HTScreens.Remove(name);
+            }
+        }
+    }
+}
