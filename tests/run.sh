@@ -11,4 +11,10 @@ trap 'rm -rf "$work"' EXIT
 export LANG=en_US.UTF-8 MONO_IOMAP=all XDG_DATA_HOME="$work/data" MONO_REGISTRY_PATH="$work/registry"
 # A modal message box left open would stop the run: it is ended after 20 minutes.
 cmd=(timeout 1200 mono "$runner" tests/bin/Debug/net48/Vantage.Tests.dll -parallel none -noshadow)
-if [ -z "${DISPLAY:-}" ]; then xvfb-run -a "${cmd[@]}"; else "${cmd[@]}"; fi
+[ -n "${DISPLAY:-}" ] || cmd=(xvfb-run -a "${cmd[@]}")
+status=0
+"${cmd[@]}" 2>&1 | tee "$work/out" || status=$?
+# The runner's totals as one closing line: "N passed, N failed".
+read -r total errors failed < <(grep -o 'Total: [0-9]*, Errors: [0-9]*, Failed: [0-9]*' "$work/out" | tail -1 | tr -dc '0-9 \n')
+echo "$((${total:-0} - ${errors:-0} - ${failed:-0})) passed, $((${errors:-0} + ${failed:-0})) failed"
+exit $status
