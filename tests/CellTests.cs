@@ -8,6 +8,7 @@ using System.Windows.Forms;
 using DALNORIA.Vantage.AddIn;
 using Microsoft.Office.Interop.Excel;
 using Xunit;
+using static Vantage.Tests.PrivateMembers;
 
 namespace Vantage.Tests
 {
@@ -17,10 +18,6 @@ namespace Vantage.Tests
         readonly Server server;
         public CellTests(Server server) { this.server = server; }
 
-        static T Field<T>(object o, string name)
-        {
-            return (T)o.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(o);
-        }
 
         static string X(DateTime date) { return "X-" + date.ToString("MM/dd/yyyy", CultureInfo.InvariantCulture); }
 

@@ -1,11 +1,11 @@
 using System;
 using System.Data;
 using System.Linq;
-using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
 using DALNORIA.Vantage.AddIn;
 using Xunit;
+using static Vantage.Tests.PrivateMembers;
 using Excel = Microsoft.Office.Interop.Excel;
 
 namespace Vantage.Tests
@@ -13,20 +13,11 @@ namespace Vantage.Tests
     [Collection("Server")]
     public class ReportTests
     {
-        const BindingFlags Private = BindingFlags.NonPublic | BindingFlags.Instance;
         const string Params = "CQ;+-2;;;1;0;0;0;0;0;0;0;";
 
         public ReportTests(Server server) { server.SignIn(); }
 
-        static object Call(object form, string method, params object[] args)
-        {
-            return form.GetType().GetMethod(method, Private, null, args.Select(a => a.GetType()).ToArray(), null).Invoke(form, args);
-        }
 
-        static T Field<T>(object form, string name)
-        {
-            return (T)form.GetType().GetField(name, Private).GetValue(form);
-        }
 
         // Answers the next modal dialog of type T (a message box when T is Form) as the user would.
         static void WhenShown<T>(Action<T> answer) where T : Form
@@ -133,7 +124,7 @@ namespace Vantage.Tests
                 Call(builder, "btnAddDataItem_Click");
                 builder.Report = new ReportList(0, name, "Two stocks", "0", false, false, "1");
                 object[] args = { name, "Two stocks", null };
-                Assert.True((bool)builder.GetType().GetMethod("Save", Private).Invoke(builder, args), (string)args[2]);
+                Assert.True((bool)Call(builder, "Save", args), (string)args[2]);
                 Assert.Contains(reports.Items.Cast<ListViewItem>(), i => i.Text == name);
                 ReportList saved = (ReportList)VantageData.HTReports[name];
 

@@ -1,11 +1,11 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Reflection;
 using System.Windows.Forms;
 using DALNORIA.Vantage.AddIn;
 using Microsoft.Office.Core;
 using Xunit;
+using static Vantage.Tests.PrivateMembers;
 
 namespace Vantage.Tests
 {
@@ -15,17 +15,8 @@ namespace Vantage.Tests
         readonly Server server;
         public SignInTests(Server server) { this.server = server; }
 
-        const BindingFlags Private = BindingFlags.NonPublic | BindingFlags.Instance;
 
-        static T Field<T>(object form, string name)
-        {
-            return (T)form.GetType().GetField(name, Private).GetValue(form);
-        }
 
-        static void Call(object form, string handler, params object[] args)
-        {
-            form.GetType().GetMethod(handler, Private).Invoke(form, args);
-        }
 
         /// <summary>
         /// Runs action while a timer answers the modal windows it opens: message boxes are closed and

@@ -1,10 +1,10 @@
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using System.Windows.Forms;
 using DALNORIA.Vantage.AddIn;
 using Microsoft.Office.Core;
 using Xunit;
+using static Vantage.Tests.PrivateMembers;
 
 namespace Vantage.Tests
 {
@@ -14,10 +14,6 @@ namespace Vantage.Tests
         readonly Server server;
         public TemplateModelHelpTests(Server server) { this.server = server; }
 
-        static T Field<T>(object o, string name)
-        {
-            return (T)o.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(o);
-        }
 
         static void Click(AddInHost host, string tag)
         {
