@@ -1390,6 +1390,10 @@ namespace DALNORIA.Vantage.AddIn
 			{
 				ReadScreenData();
 			}
+			// Rows are only added through InsertNewCriteriaRow, never by the grid's blank new-row
+			// line. Set after the first row is in: Mono's grid, bound to an empty list without that
+			// line, fails to move to the first row and then ignores every cell edit.
+			((DataTable)dataGridCriteria.DataSource).DefaultView.AllowNew = false;
 
 			// X of the first cell is the width of whatever sits left of it. SizeCriteriaGrid and
 			// SizeSortOptionGrid subtract this value.
@@ -1545,9 +1549,6 @@ namespace DALNORIA.Vantage.AddIn
 			tableSelection.Columns.Add(new DataColumn("InsertRow"));			
 						
 			dataGridCriteria.DataSource = tableSelection;
-			// Rows are only added through InsertNewCriteriaRow, never by the grid's blank new-row
-			// line.
-			tableSelection.DefaultView.AllowNew = false;
 			dataGridCriteria.TableStyles.Add(CreateCriteriaTableStyle());
             // A stored screen gets its rows from ReadScreenData, which adds its own trailing empty
             // row.

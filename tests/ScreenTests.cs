@@ -45,6 +45,11 @@ namespace Vantage.Tests
                 FrmScreenBuilder frm = new FrmScreenBuilder();
                 frm.Show();
                 Call(frm, "btnScreenMode_Click");
+                DataGrid grid = (DataGrid)Get(frm, "dataGridCriteria");
+                grid.CurrentCell = new DataGridCell(0, 0);
+                ((DataGridTextBoxColumn)grid.TableStyles[0].GridColumnStyles[0]).TextBox.Text = "SALES";
+                grid.CurrentCell = new DataGridCell(0, 2);
+                Assert.Equal("SALES", ((DataTable)grid.DataSource).Rows[0][0]);
                 int sales = Count(frm, new object[] { "SALES", 1, "5B", 0 });
                 int eps = Count(frm, new object[] { "EPS", 0, "1.5", 0 });
                 int both = Count(frm, new object[] { "SALES", 1, "5B", 0 }, new object[] { "EPS", 0, "1.5", 0 });
