@@ -1,5 +1,6 @@
 using System;
 using System.Data;
+using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
 using DALNORIA.Vantage.AddIn;
@@ -130,6 +131,85 @@ namespace Vantage.Tests
                 edit.Dispose();
                 Assert.True(VantageData.VantageDB.VantageWebSvc.ScreenDelete(saved.ItemId));
                 VantageData.HTScreens.Remove(name);
+            }
+        }
+
+        // Answers the next modal dialog of type T (a message box when T is Form) as the user would.
+        static void WhenShown<T>(Action<T> answer) where T : Form
+        {
+            Timer timer = new Timer { Interval = 50 };
+            timer.Tick += (s, e) =>
+            {
+                T form = Application.OpenForms.OfType<T>().FirstOrDefault(f => f.Modal && (typeof(T) != typeof(Form) || f.GetType().Name == "MessageBoxForm"));
+                if (form == null) return;
+                timer.Stop();
+                answer(form);
+            };
+            timer.Start();
+        }
+
+        [Fact]
+        public void ScreenListRunsEditsRenamesAndDeletesTheSavedScreen()
+        {
+            string name = "Screen " + Guid.NewGuid().ToString("N");
+            using (AddInHost host = new AddInHost())
+            {
+                server.SignIn();
+                Call(host.Connect, "ShowScreenList");
+                using (FrmScreenList list = (FrmScreenList)Get(host.Connect, "frmScreenList"))
+                {
+                    ListView screens = (ListView)Get(list, "lvScreens");
+
+                    // New, then Save from the builder: the screen appears in the open list.
+                    Call(list, "OnNew");
+                    using (FrmScreenBuilder builder = (FrmScreenBuilder)Get(list, "frmScreenBuilder"))
+                    {
+                        DataTable sort = (DataTable)((DataGrid)Get(builder, "dataGridLayoutSort")).DataSource;
+                        sort.Rows[0]["SortItem"] = "SALES1";
+                        sort.Rows[0]["SortOrders"] = 1;
+                        ((ComboBox)Get(builder, "cmbTop")).SelectedIndex = 1;
+                        ((NumericUpDown)Get(builder, "cmbNumRows")).Value = 3;
+                        builder.Screen = new ScreenList(0, name, "Top sellers", "0");
+                        object[] args = { name, "Top sellers", null };
+                        Assert.True((bool)builder.GetType().GetMethod("Save", Private).Invoke(builder, args), (string)args[2]);
+                    }
+                    Assert.Contains(screens.Items.Cast<ListViewItem>(), i => i.Text == name);
+                    ScreenList saved = (ScreenList)VantageData.HTScreens[name];
+
+                    // Run writes the screen's rows at A1 of the active sheet.
+                    screens.Items.Cast<ListViewItem>().Single(i => i.Text == name).Selected = true;
+                    bool done = false;
+                    ScreenBuilder.Screen.RunScreenCompleted += (s, e) => done = true;
+                    Call(list, "OnRun");
+                    for (int i = 0; i < 300 && !done; i++) { Application.DoEvents(); System.Threading.Thread.Sleep(50); }
+                    var sheet = (Microsoft.Office.Interop.Excel.Worksheet)host.App.ActiveSheet;
+                    Assert.Equal("Symbol", sheet.Cells(1, 1).Value2);
+                    DataTable expected = VantageData.VantageDB.VantageWebSvc.ScreenRun("demo", 0,
+                        "Select top 3 isnull(convert(varchar(10), ({6160})),'N/A') from x where {6027} = 1 order by {6001[1]} DESC").Tables[0];
+                    Assert.Equal(expected.Rows.Cast<DataRow>().Select(r => r[0]), new[] { 2, 3, 4 }.Select(r => sheet.Cells(r, 1).Value2));
+
+                    // Edit: a builder filled from the server's copy.
+                    Call(list, "OnEdit");
+                    using (FrmScreenBuilder builder = (FrmScreenBuilder)Get(list, "frmScreenBuilder"))
+                        Assert.Equal(3m, ((NumericUpDown)Get(builder, "cmbNumRows")).Value);
+
+                    // Rename through the Save As dialog renames the cached screen and the list row.
+                    WhenShown<FrmScreenSaveAs>(f => { f.sName = name + " B"; f.DialogResult = DialogResult.OK; });
+                    Call(list, "OnRename");
+                    Assert.Equal(name + " B", saved.Name);
+                    Assert.Same(saved, VantageData.HTScreens[name + " B"]);
+                    Assert.Contains(screens.Items.Cast<ListViewItem>(), i => i.Text == name + " B");
+
+                    // Delete asks first; Yes deletes it on the server and from the list.
+                    screens.Items.Cast<ListViewItem>().Single(i => i.Text == name + " B").Selected = true;
+                    string message = null;
+                    WhenShown<Form>(m => { message = m.Text; m.DialogResult = DialogResult.Yes; });
+                    Call(list, "OnDelete");
+                    Assert.Equal("Delete", message);
+                    Assert.DoesNotContain(screens.Items.Cast<ListViewItem>(), i => i.Text.StartsWith(name));
+                    Assert.False(VantageData.HTScreens.ContainsKey(name + " B"));
+                    Assert.Throws<System.Web.Services.Protocols.SoapException>(() => VantageData.VantageDB.VantageWebSvc.GetScreenData(saved.ItemId));
+                }
             }
         }
     }
