@@ -212,5 +212,52 @@ namespace Vantage.Tests
                 }
             }
         }
+
+        [Fact]
+        public void CalcsTabSavesRenamesAndDeletesACalcOnTheServer()
+        {
+            string name = "CALC" + Guid.NewGuid().ToString("N").Substring(0, 8).ToUpper();
+            using (new AddInHost())
+            {
+                server.SignIn();
+                using (FrmScreenBuilder frm = new FrmScreenBuilder())
+                {
+                    frm.Show();
+                    ((TabControl)Get(frm, "tabScreenBuilder")).SelectedTab = (TabPage)Get(frm, "tpCriteria");
+                    UsrDataItemList items = (UsrDataItemList)Get(frm, "usrDataSelectCriteria");
+                    TreeView calcs = (TreeView)Get(items, "tvCalcs");
+
+                    // New: the editor's OK saves the calc; it joins the calcs, the tree and the next data list.
+                    WhenShown<FrmCalcEditor>(f =>
+                    {
+                        ((TextBox)Get(f, "txtName")).Text = name;
+                        ((TextBox)Get(f, "txtFormula")).Text = "SALES / EPS";
+                        f.GetType().GetMethod("btnOK_Click", Private).Invoke(f, new object[] { null, EventArgs.Empty });
+                    });
+                    Call(items, "OnNew");
+                    CalcItem calc = (CalcItem)VantageData.HTCalcsSymbol[name];
+                    Assert.True(calc.ItemId > 0);
+                    TreeNode node = calcs.Nodes.Cast<TreeNode>().Single(n => n.Text == name);
+                    server.SignIn();
+                    Assert.Equal("SALES / EPS", ((CalcItem)VantageData.HTCalcsSymbol[name]).Formula);
+
+                    // Rename by editing the tree's label.
+                    calcs.SelectedNode = node;
+                    items.GetType().GetMethod("tvCalcs_AfterLabelEdit", Private).Invoke(items, new object[] { null, new NodeLabelEditEventArgs(node, name + "B") });
+                    Assert.Same(calc, VantageData.HTCalcsSymbol[name + "B"]);
+                    Assert.False(VantageData.HTCalcsSymbol.ContainsKey(name));
+
+                    // Delete asks first; Yes deletes it from the calcs, the tree and the server.
+                    string message = null;
+                    WhenShown<Form>(m => { message = m.Text; m.DialogResult = DialogResult.Yes; });
+                    Call(items, "OnDelete");
+                    Assert.Equal("Delete", message);
+                    Assert.False(VantageData.HTCalcsSymbol.ContainsKey(name + "B"));
+                    Assert.DoesNotContain(calcs.Nodes.Cast<TreeNode>(), n => n.Text.StartsWith(name));
+                    server.SignIn();
+                    Assert.DoesNotContain(VantageData.HTCalcs.Values.Cast<CalcItem>(), c => c.Name.StartsWith(name));
+                }
+            }
+        }
     }
 }
