@@ -1,5 +1,6 @@
 using System;
 using System.Data;
+using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
 using DALNORIA.Vantage.AddIn;
@@ -45,6 +46,11 @@ namespace Vantage.Tests
                 FrmScreenBuilder frm = new FrmScreenBuilder();
                 frm.Show();
                 Call(frm, "btnScreenMode_Click");
+                DataGrid grid = (DataGrid)Get(frm, "dataGridCriteria");
+                grid.CurrentCell = new DataGridCell(0, 0);
+                ((DataGridTextBoxColumn)grid.TableStyles[0].GridColumnStyles[0]).TextBox.Text = "SALES";
+                grid.CurrentCell = new DataGridCell(0, 2);
+                Assert.Equal("SALES", ((DataTable)grid.DataSource).Rows[0][0]);
                 int sales = Count(frm, new object[] { "SALES", 1, "5B", 0 });
                 int eps = Count(frm, new object[] { "EPS", 0, "1.5", 0 });
                 int both = Count(frm, new object[] { "SALES", 1, "5B", 0 }, new object[] { "EPS", 0, "1.5", 0 });
@@ -125,6 +131,132 @@ namespace Vantage.Tests
                 edit.Dispose();
                 Assert.True(VantageData.VantageDB.VantageWebSvc.ScreenDelete(saved.ItemId));
                 VantageData.HTScreens.Remove(name);
+            }
+        }
+
+        // Answers the next modal dialog of type T (a message box when T is Form) as the user would.
+        static void WhenShown<T>(Action<T> answer) where T : Form
+        {
+            Timer timer = new Timer { Interval = 50 };
+            timer.Tick += (s, e) =>
+            {
+                T form = Application.OpenForms.OfType<T>().FirstOrDefault(f => f.Modal && (typeof(T) != typeof(Form) || f.GetType().Name == "MessageBoxForm"));
+                if (form == null) return;
+                timer.Stop();
+                answer(form);
+            };
+            timer.Start();
+        }
+
+        [Fact]
+        public void ScreenListRunsEditsRenamesAndDeletesTheSavedScreen()
+        {
+            string name = "Screen " + Guid.NewGuid().ToString("N");
+            using (AddInHost host = new AddInHost())
+            {
+                server.SignIn();
+                Call(host.Connect, "ShowScreenList");
+                using (FrmScreenList list = (FrmScreenList)Get(host.Connect, "frmScreenList"))
+                {
+                    ListView screens = (ListView)Get(list, "lvScreens");
+
+                    // New, then Save from the builder: the screen appears in the open list.
+                    Call(list, "OnNew");
+                    using (FrmScreenBuilder builder = (FrmScreenBuilder)Get(list, "frmScreenBuilder"))
+                    {
+                        DataTable sort = (DataTable)((DataGrid)Get(builder, "dataGridLayoutSort")).DataSource;
+                        sort.Rows[0]["SortItem"] = "SALES1";
+                        sort.Rows[0]["SortOrders"] = 1;
+                        ((ComboBox)Get(builder, "cmbTop")).SelectedIndex = 1;
+                        ((NumericUpDown)Get(builder, "cmbNumRows")).Value = 3;
+                        builder.Screen = new ScreenList(0, name, "Top sellers", "0");
+                        object[] args = { name, "Top sellers", null };
+                        Assert.True((bool)builder.GetType().GetMethod("Save", Private).Invoke(builder, args), (string)args[2]);
+                    }
+                    Assert.Contains(screens.Items.Cast<ListViewItem>(), i => i.Text == name);
+                    ScreenList saved = (ScreenList)VantageData.HTScreens[name];
+
+                    // Run writes the screen's rows at A1 of the active sheet.
+                    screens.Items.Cast<ListViewItem>().Single(i => i.Text == name).Selected = true;
+                    bool done = false;
+                    ScreenBuilder.Screen.RunScreenCompleted += (s, e) => done = true;
+                    Call(list, "OnRun");
+                    for (int i = 0; i < 300 && !done; i++) { Application.DoEvents(); System.Threading.Thread.Sleep(50); }
+                    var sheet = (Microsoft.Office.Interop.Excel.Worksheet)host.App.ActiveSheet;
+                    Assert.Equal("Symbol", sheet.Cells(1, 1).Value2);
+                    DataTable expected = VantageData.VantageDB.VantageWebSvc.ScreenRun("demo", 0,
+                        "Select top 3 isnull(convert(varchar(10), ({6160})),'N/A') from x where {6027} = 1 order by {6001[1]} DESC").Tables[0];
+                    Assert.Equal(expected.Rows.Cast<DataRow>().Select(r => r[0]), new[] { 2, 3, 4 }.Select(r => sheet.Cells(r, 1).Value2));
+
+                    // Edit: a builder filled from the server's copy.
+                    Call(list, "OnEdit");
+                    using (FrmScreenBuilder builder = (FrmScreenBuilder)Get(list, "frmScreenBuilder"))
+                        Assert.Equal(3m, ((NumericUpDown)Get(builder, "cmbNumRows")).Value);
+
+                    // Rename through the Save As dialog renames the cached screen and the list row.
+                    WhenShown<FrmScreenSaveAs>(f => { f.sName = name + " B"; f.DialogResult = DialogResult.OK; });
+                    Call(list, "OnRename");
+                    Assert.Equal(name + " B", saved.Name);
+                    Assert.Same(saved, VantageData.HTScreens[name + " B"]);
+                    Assert.Contains(screens.Items.Cast<ListViewItem>(), i => i.Text == name + " B");
+
+                    // Delete asks first; Yes deletes it on the server and from the list.
+                    screens.Items.Cast<ListViewItem>().Single(i => i.Text == name + " B").Selected = true;
+                    string message = null;
+                    WhenShown<Form>(m => { message = m.Text; m.DialogResult = DialogResult.Yes; });
+                    Call(list, "OnDelete");
+                    Assert.Equal("Delete", message);
+                    Assert.DoesNotContain(screens.Items.Cast<ListViewItem>(), i => i.Text.StartsWith(name));
+                    Assert.False(VantageData.HTScreens.ContainsKey(name + " B"));
+                    Assert.Throws<System.Web.Services.Protocols.SoapException>(() => VantageData.VantageDB.VantageWebSvc.GetScreenData(saved.ItemId));
+                }
+            }
+        }
+
+        [Fact]
+        public void CalcsTabSavesRenamesAndDeletesACalcOnTheServer()
+        {
+            string name = "CALC" + Guid.NewGuid().ToString("N").Substring(0, 8).ToUpper();
+            using (new AddInHost())
+            {
+                server.SignIn();
+                using (FrmScreenBuilder frm = new FrmScreenBuilder())
+                {
+                    frm.Show();
+                    ((TabControl)Get(frm, "tabScreenBuilder")).SelectedTab = (TabPage)Get(frm, "tpCriteria");
+                    UsrDataItemList items = (UsrDataItemList)Get(frm, "usrDataSelectCriteria");
+                    TreeView calcs = (TreeView)Get(items, "tvCalcs");
+
+                    // New: the editor's OK saves the calc; it joins the calcs, the tree and the next data list.
+                    WhenShown<FrmCalcEditor>(f =>
+                    {
+                        ((TextBox)Get(f, "txtName")).Text = name;
+                        ((TextBox)Get(f, "txtFormula")).Text = "SALES / EPS";
+                        f.GetType().GetMethod("btnOK_Click", Private).Invoke(f, new object[] { null, EventArgs.Empty });
+                    });
+                    Call(items, "OnNew");
+                    CalcItem calc = (CalcItem)VantageData.HTCalcsSymbol[name];
+                    Assert.True(calc.ItemId > 0);
+                    TreeNode node = calcs.Nodes.Cast<TreeNode>().Single(n => n.Text == name);
+                    server.SignIn();
+                    Assert.Equal("SALES / EPS", ((CalcItem)VantageData.HTCalcsSymbol[name]).Formula);
+
+                    // Rename by editing the tree's label.
+                    calcs.SelectedNode = node;
+                    items.GetType().GetMethod("tvCalcs_AfterLabelEdit", Private).Invoke(items, new object[] { null, new NodeLabelEditEventArgs(node, name + "B") });
+                    Assert.Same(calc, VantageData.HTCalcsSymbol[name + "B"]);
+                    Assert.False(VantageData.HTCalcsSymbol.ContainsKey(name));
+
+                    // Delete asks first; Yes deletes it from the calcs, the tree and the server.
+                    string message = null;
+                    WhenShown<Form>(m => { message = m.Text; m.DialogResult = DialogResult.Yes; });
+                    Call(items, "OnDelete");
+                    Assert.Equal("Delete", message);
+                    Assert.False(VantageData.HTCalcsSymbol.ContainsKey(name + "B"));
+                    Assert.DoesNotContain(calcs.Nodes.Cast<TreeNode>(), n => n.Text.StartsWith(name));
+                    server.SignIn();
+                    Assert.DoesNotContain(VantageData.HTCalcs.Values.Cast<CalcItem>(), c => c.Name.StartsWith(name));
+                }
             }
         }
     }
