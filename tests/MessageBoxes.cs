@@ -32,5 +32,19 @@ namespace Vantage.Tests
             finally { timer.Stop(); timer.Dispose(); }
             return texts;
         }
+
+        /// <summary>Answers the next modal dialog of type T (a message box when T is Form) as the user would.</summary>
+        public static void WhenShown<T>(Action<T> answer) where T : Form
+        {
+            Timer timer = new Timer { Interval = 50 };
+            timer.Tick += (s, e) =>
+            {
+                T form = Application.OpenForms.OfType<T>().FirstOrDefault(f => f.Modal && (typeof(T) != typeof(Form) || f.GetType().DeclaringType == typeof(MessageBox)));
+                if (form == null) return;
+                timer.Stop();
+                answer(form);
+            };
+            timer.Start();
+        }
     }
 }

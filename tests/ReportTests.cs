@@ -5,6 +5,7 @@ using System.Threading;
 using System.Windows.Forms;
 using DALNORIA.Vantage.AddIn;
 using Xunit;
+using static Vantage.Tests.MessageBoxes;
 using static Vantage.Tests.PrivateMembers;
 using Excel = Microsoft.Office.Interop.Excel;
 
@@ -18,20 +19,6 @@ namespace Vantage.Tests
         public ReportTests(Server server) { server.SignIn(); }
 
 
-
-        // Answers the next modal dialog of type T (a message box when T is Form) as the user would.
-        static void WhenShown<T>(Action<T> answer) where T : Form
-        {
-            System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer { Interval = 50 };
-            timer.Tick += (s, e) =>
-            {
-                T form = Application.OpenForms.OfType<T>().FirstOrDefault(f => f.Modal && (typeof(T) != typeof(Form) || f.GetType().Name == "MessageBoxForm"));
-                if (form == null) return;
-                timer.Stop();
-                answer(form);
-            };
-            timer.Start();
-        }
 
         [Fact]
         public void FetchReportDataOrdersTickersAndItemsAsAskedAndGivesFormulas()

@@ -1,10 +1,11 @@
 using System;
 using System.Data;
 using System.Linq;
-using System.Reflection;
 using System.Windows.Forms;
 using DALNORIA.Vantage.AddIn;
 using Xunit;
+using static Vantage.Tests.MessageBoxes;
+using static Vantage.Tests.PrivateMembers;
 
 namespace Vantage.Tests
 {
@@ -14,20 +15,17 @@ namespace Vantage.Tests
         readonly Server server;
         public ScreenTests(Server server) { this.server = server; }
 
-        const BindingFlags Private = BindingFlags.NonPublic | BindingFlags.Instance;
-        static object Get(object o, string name) { return o.GetType().GetField(name, Private).GetValue(o); }
-        static object Call(object o, string name) { return o.GetType().GetMethod(name, Private, null, Type.EmptyTypes, null).Invoke(o, null); }
 
         // Fills the criteria grid (item, operator index, item, 0 AND / 1 OR) and counts as the stock count does.
         static int Count(FrmScreenBuilder frm, params object[][] rows)
         {
-            DataTable dt = (DataTable)((DataGrid)Get(frm, "dataGridCriteria")).DataSource;
+            DataTable dt = (DataTable)((DataGrid)Field<object>(frm, "dataGridCriteria")).DataSource;
             dt.Rows.Clear();
             foreach (object[] r in rows)
                 dt.Rows.Add(r[0], r[1], r[2], r[3], "x", "");
             Assert.False(((string)Call(frm, "ConstructCriteria")).StartsWith("###"));
             Call(frm, "ConstructUniverse");
-            string where = (string)Get(frm, "strWhere"), universe = (string)Get(frm, "strUniverse");
+            string where = (string)Field<object>(frm, "strWhere"), universe = (string)Field<object>(frm, "strUniverse");
             string statement = "Select count(*) from x " + (where.Length > 7 ? where + " and " : " where ") + "{6027} = 1" + (universe.Length > 0 ? " and " + universe : "");
             return VantageData.VantageDB.VantageWebSvc.ScreenCount(VantageUser.UserDetails.UserId, statement);
         }
@@ -46,7 +44,7 @@ namespace Vantage.Tests
                 FrmScreenBuilder frm = new FrmScreenBuilder();
                 frm.Show();
                 Call(frm, "btnScreenMode_Click");
-                DataGrid grid = (DataGrid)Get(frm, "dataGridCriteria");
+                DataGrid grid = (DataGrid)Field<object>(frm, "dataGridCriteria");
                 grid.CurrentCell = new DataGridCell(0, 0);
                 ((DataGridTextBoxColumn)grid.TableStyles[0].GridColumnStyles[0]).TextBox.Text = "SALES";
                 grid.CurrentCell = new DataGridCell(0, 2);
@@ -66,10 +64,10 @@ namespace Vantage.Tests
                 Assert.Equal(Direct("{6001[0]} > {6001[1]}"), Count(frm, new object[] { "SALES", 0, "SALES1", 0 }));
 
                 int all = Count(frm);
-                ((TextBox)Get(frm, "txtSymbol")).Text = "BRMI, CALV";
+                ((TextBox)Field<object>(frm, "txtSymbol")).Text = "BRMI, CALV";
                 Call(frm, "btnExclude_Click");
                 Assert.Equal(all - 2, Count(frm));
-                ((TextBox)Get(frm, "txtSymbol")).Text = "ORVB, HLWK";
+                ((TextBox)Field<object>(frm, "txtSymbol")).Text = "ORVB, HLWK";
                 Call(frm, "btnInclude_Click");
                 Assert.Equal(2, Count(frm));
                 frm.Dispose();
@@ -84,21 +82,21 @@ namespace Vantage.Tests
                 server.SignIn();
                 FrmScreenBuilder frm = new FrmScreenBuilder();
                 frm.Show();
-                Assert.Equal(new[] { "SYMBOL", "CONAME" }, new[] { ((ListView)Get(frm, "lstRepItems")).Items[0].Text, ((ListView)Get(frm, "lstRepItems")).Items[1].Text });
-                ((TextBox)Get(frm, "txtItemSymbol")).Text = "SALES1";
+                Assert.Equal(new[] { "SYMBOL", "CONAME" }, new[] { ((ListView)Field<object>(frm, "lstRepItems")).Items[0].Text, ((ListView)Field<object>(frm, "lstRepItems")).Items[1].Text });
+                ((TextBox)Field<object>(frm, "txtItemSymbol")).Text = "SALES1";
                 Call(frm, "btnAddItem_Click");
-                DataTable sort = (DataTable)((DataGrid)Get(frm, "dataGridLayoutSort")).DataSource;
+                DataTable sort = (DataTable)((DataGrid)Field<object>(frm, "dataGridLayoutSort")).DataSource;
                 sort.Rows[0]["SortItem"] = "SALES1";
                 sort.Rows[0]["SortOrders"] = 1;
-                ((ComboBox)Get(frm, "cmbTop")).SelectedIndex = 1;
-                ((NumericUpDown)Get(frm, "cmbNumRows")).Value = 3;
-                ((TextBox)Get(frm, "txtTargetCell")).Text = "B2";
-                ((TextBox)Get(frm, "txtSymbol")).Text = "QRWE";
+                ((ComboBox)Field<object>(frm, "cmbTop")).SelectedIndex = 1;
+                ((NumericUpDown)Field<object>(frm, "cmbNumRows")).Value = 3;
+                ((TextBox)Field<object>(frm, "txtTargetCell")).Text = "B2";
+                ((TextBox)Field<object>(frm, "txtSymbol")).Text = "QRWE";
                 Call(frm, "btnExclude_Click");
 
                 bool done = false;
                 ScreenBuilder.Screen.RunScreenCompleted += (s, e) => done = true;
-                frm.GetType().GetMethod("btnRun_Click", Private).Invoke(frm, new object[] { null, EventArgs.Empty });
+                Call(frm, "btnRun_Click", null, EventArgs.Empty);
                 for (int i = 0; i < 300 && !done; i++) { Application.DoEvents(); System.Threading.Thread.Sleep(50); }
                 Assert.True(done);
 
@@ -115,7 +113,7 @@ namespace Vantage.Tests
                 frm.NewScreen += s => added = true;
                 frm.Screen = new ScreenList(0, name, "Top sellers", "0");
                 object[] args = { name, "Top sellers", null };
-                Assert.True((bool)frm.GetType().GetMethod("Save", Private).Invoke(frm, args), (string)args[2]);
+                Assert.True((bool)Call(frm, "Save", args), (string)args[2]);
                 ScreenList saved = (ScreenList)VantageData.HTScreens[name];
                 Assert.True(added && saved.ItemId > 0);
                 frm.Dispose();
@@ -124,28 +122,14 @@ namespace Vantage.Tests
                 edit.ScreenData = VantageData.VantageDB.VantageWebSvc.GetScreenData(saved.ItemId);
                 edit.Screen = saved;
                 edit.Show();
-                Assert.Equal(3, ((ListView)Get(edit, "lstRepItems")).Items.Count);
-                Assert.Equal("QRWE", ((ListBox)Get(edit, "lstExclude")).Items[0]);
-                Assert.Equal(3m, ((NumericUpDown)Get(edit, "cmbNumRows")).Value);
-                Assert.Equal("SALES1", ((DataTable)((DataGrid)Get(edit, "dataGridLayoutSort")).DataSource).Rows[0]["SortItem"]);
+                Assert.Equal(3, ((ListView)Field<object>(edit, "lstRepItems")).Items.Count);
+                Assert.Equal("QRWE", ((ListBox)Field<object>(edit, "lstExclude")).Items[0]);
+                Assert.Equal(3m, ((NumericUpDown)Field<object>(edit, "cmbNumRows")).Value);
+                Assert.Equal("SALES1", ((DataTable)((DataGrid)Field<object>(edit, "dataGridLayoutSort")).DataSource).Rows[0]["SortItem"]);
                 edit.Dispose();
                 Assert.True(VantageData.VantageDB.VantageWebSvc.ScreenDelete(saved.ItemId));
                 VantageData.HTScreens.Remove(name);
             }
-        }
-
-        // Answers the next modal dialog of type T (a message box when T is Form) as the user would.
-        static void WhenShown<T>(Action<T> answer) where T : Form
-        {
-            Timer timer = new Timer { Interval = 50 };
-            timer.Tick += (s, e) =>
-            {
-                T form = Application.OpenForms.OfType<T>().FirstOrDefault(f => f.Modal && (typeof(T) != typeof(Form) || f.GetType().Name == "MessageBoxForm"));
-                if (form == null) return;
-                timer.Stop();
-                answer(form);
-            };
-            timer.Start();
         }
 
         [Fact]
@@ -156,22 +140,22 @@ namespace Vantage.Tests
             {
                 server.SignIn();
                 Call(host.Connect, "ShowScreenList");
-                using (FrmScreenList list = (FrmScreenList)Get(host.Connect, "frmScreenList"))
+                using (FrmScreenList list = (FrmScreenList)Field<object>(host.Connect, "frmScreenList"))
                 {
-                    ListView screens = (ListView)Get(list, "lvScreens");
+                    ListView screens = (ListView)Field<object>(list, "lvScreens");
 
                     // New, then Save from the builder: the screen appears in the open list.
                     Call(list, "OnNew");
-                    using (FrmScreenBuilder builder = (FrmScreenBuilder)Get(list, "frmScreenBuilder"))
+                    using (FrmScreenBuilder builder = (FrmScreenBuilder)Field<object>(list, "frmScreenBuilder"))
                     {
-                        DataTable sort = (DataTable)((DataGrid)Get(builder, "dataGridLayoutSort")).DataSource;
+                        DataTable sort = (DataTable)((DataGrid)Field<object>(builder, "dataGridLayoutSort")).DataSource;
                         sort.Rows[0]["SortItem"] = "SALES1";
                         sort.Rows[0]["SortOrders"] = 1;
-                        ((ComboBox)Get(builder, "cmbTop")).SelectedIndex = 1;
-                        ((NumericUpDown)Get(builder, "cmbNumRows")).Value = 3;
+                        ((ComboBox)Field<object>(builder, "cmbTop")).SelectedIndex = 1;
+                        ((NumericUpDown)Field<object>(builder, "cmbNumRows")).Value = 3;
                         builder.Screen = new ScreenList(0, name, "Top sellers", "0");
                         object[] args = { name, "Top sellers", null };
-                        Assert.True((bool)builder.GetType().GetMethod("Save", Private).Invoke(builder, args), (string)args[2]);
+                        Assert.True((bool)Call(builder, "Save", args), (string)args[2]);
                     }
                     Assert.Contains(screens.Items.Cast<ListViewItem>(), i => i.Text == name);
                     ScreenList saved = (ScreenList)VantageData.HTScreens[name];
@@ -190,8 +174,8 @@ namespace Vantage.Tests
 
                     // Edit: a builder filled from the server's copy.
                     Call(list, "OnEdit");
-                    using (FrmScreenBuilder builder = (FrmScreenBuilder)Get(list, "frmScreenBuilder"))
-                        Assert.Equal(3m, ((NumericUpDown)Get(builder, "cmbNumRows")).Value);
+                    using (FrmScreenBuilder builder = (FrmScreenBuilder)Field<object>(list, "frmScreenBuilder"))
+                        Assert.Equal(3m, ((NumericUpDown)Field<object>(builder, "cmbNumRows")).Value);
 
                     // Rename through the Save As dialog renames the cached screen and the list row.
                     WhenShown<FrmScreenSaveAs>(f => { f.sName = name + " B"; f.DialogResult = DialogResult.OK; });
@@ -223,16 +207,16 @@ namespace Vantage.Tests
                 using (FrmScreenBuilder frm = new FrmScreenBuilder())
                 {
                     frm.Show();
-                    ((TabControl)Get(frm, "tabScreenBuilder")).SelectedTab = (TabPage)Get(frm, "tpCriteria");
-                    UsrDataItemList items = (UsrDataItemList)Get(frm, "usrDataSelectCriteria");
-                    TreeView calcs = (TreeView)Get(items, "tvCalcs");
+                    ((TabControl)Field<object>(frm, "tabScreenBuilder")).SelectedTab = (TabPage)Field<object>(frm, "tpCriteria");
+                    UsrDataItemList items = (UsrDataItemList)Field<object>(frm, "usrDataSelectCriteria");
+                    TreeView calcs = (TreeView)Field<object>(items, "tvCalcs");
 
                     // New: the editor's OK saves the calc; it joins the calcs, the tree and the next data list.
                     WhenShown<FrmCalcEditor>(f =>
                     {
-                        ((TextBox)Get(f, "txtName")).Text = name;
-                        ((TextBox)Get(f, "txtFormula")).Text = "SALES / EPS";
-                        f.GetType().GetMethod("btnOK_Click", Private).Invoke(f, new object[] { null, EventArgs.Empty });
+                        ((TextBox)Field<object>(f, "txtName")).Text = name;
+                        ((TextBox)Field<object>(f, "txtFormula")).Text = "SALES / EPS";
+                        Call(f, "btnOK_Click", null, EventArgs.Empty);
                     });
                     Call(items, "OnNew");
                     CalcItem calc = (CalcItem)VantageData.HTCalcsSymbol[name];
@@ -243,7 +227,7 @@ namespace Vantage.Tests
 
                     // Rename by editing the tree's label.
                     calcs.SelectedNode = node;
-                    items.GetType().GetMethod("tvCalcs_AfterLabelEdit", Private).Invoke(items, new object[] { null, new NodeLabelEditEventArgs(node, name + "B") });
+                    Call(items, "tvCalcs_AfterLabelEdit", null, new NodeLabelEditEventArgs(node, name + "B"));
                     Assert.Same(calc, VantageData.HTCalcsSymbol[name + "B"]);
                     Assert.False(VantageData.HTCalcsSymbol.ContainsKey(name));
 
