@@ -30,11 +30,12 @@ namespace Vantage.Tests
             {
                 CommandBarPopup menu = Menu(host);
                 foreach (string tag in menuTags)
-                    Assert.Single(menu.Controls, c => c.Tag == "Mnu" + tag);
+                    Assert.Equal(tag == "Auto Refresh" ? "Auto Refresh Off" : tag, menu.Controls.Single(c => c.Tag == "Mnu" + tag).Caption);
                 CommandBarPopup models = (CommandBarPopup)menu.Controls["Models"];
                 Assert.Equal(new[] { "MnuDCF", "MnuAPV", "MnuDividend Discount" }, models.Controls.Select(c => c.Tag));
                 CommandBar toolbar = host.App.CommandBars["VELTETRA Vantage"];
                 Assert.Equal(toolbarTags.Select(t => "TB" + t), toolbar.Controls.Select(c => c.Tag));
+                Assert.Equal(toolbarTags, toolbar.Controls.Select(c => c.Caption));
                 Assert.True(host.App.AddIns["VELTETRA Vantage"].Installed);
 
                 // Signed in, a click runs its job: the DCF model opens as a new workbook.
