@@ -31,7 +31,7 @@ namespace VantageWS
                     string periods = ";" + def.GetAttribute("StartDate") + ";" + def.GetAttribute("EndDate") + ";";
                     if (def.GetAttribute("TimeBackType") == "R")
                         periods = (items.Any(i => (int)i["TBtype"] == 0) ? "+" : "") + (items.Any(i => (int)i["TBtype"] > 0) ? "-" : "")
-                            + Math.Max(1, ReportInt(def.GetAttribute("LastPeriods"))) + ";;;";
+                            + Math.Max(1, XmlInt(def.GetAttribute("LastPeriods"))) + ";;;";
                     rptParams = def.GetAttribute("frequency") + ";" + periods + "1;0;0;0;0;0;0;0;";
                 }
             }
@@ -40,7 +40,7 @@ namespace VantageWS
             string freq = p[0].Trim().ToUpperInvariant();
             freq = freq == "Q" ? "CQ" : freq == "A" ? "CA" : freq;
             bool relative = p[2].Trim() == "";
-            int count = relative ? ReportInt(new string(p[1].Where(char.IsDigit).ToArray())) : 0;
+            int count = relative ? XmlInt(new string(p[1].Where(char.IsDigit).ToArray())) : 0;
             DateTime start = relative ? DateTime.Today : DateTime.Parse(p[2], US);
             DateTime end = relative ? DateTime.Today : DateTime.Parse(p[3], US);
 
@@ -92,12 +92,6 @@ namespace VantageWS
             return list.Split(';').Select(s => s.Trim().ToUpperInvariant()).Where(s => s != "").Distinct();
         }
 
-        static int ReportInt(string value)
-        {
-            int n;
-            return int.TryParse(value, out n) ? n : 0;
-        }
-
         static XmlDocument ReportXml(int id)
         {
             DataRow row = Data.Tables["Reports"].Rows.Find(id);
@@ -111,8 +105,8 @@ namespace VantageWS
         static DataRow[] ReportRows(XmlDocument doc, string path, string idAttribute, DataTable table)
         {
             return doc.SelectNodes("/reportData/" + path).Cast<XmlElement>()
-                .OrderBy(e => ReportInt(e.GetAttribute("seq")))
-                .Select(e => table.Rows.Find(ReportInt(e.GetAttribute(idAttribute))))
+                .OrderBy(e => XmlInt(e.GetAttribute("seq")))
+                .Select(e => table.Rows.Find(XmlInt(e.GetAttribute(idAttribute))))
                 .Where(r => r != null).Distinct().ToArray();
         }
 
@@ -162,7 +156,7 @@ namespace VantageWS
                 DateTime d;
                 return DateTime.TryParse(def.GetAttribute(name), US, DateTimeStyles.None, out d) ? d : (object)DBNull.Value;
             };
-            report.Rows.Add(def.GetAttribute("frequency"), def.GetAttribute("TimeBackType"), Math.Max(1, ReportInt(def.GetAttribute("LastPeriods"))),
+            report.Rows.Add(def.GetAttribute("frequency"), def.GetAttribute("TimeBackType"), Math.Max(1, XmlInt(def.GetAttribute("LastPeriods"))),
                 date("StartDate"), date("EndDate"), def.GetAttribute("DateOrder"), def.GetAttribute("ReportType"), def.GetAttribute("LayoutOptions"));
             DataTable stocks = ds.Tables.Add("Stocks");
             stocks.Columns.Add("OSID", typeof(int));

@@ -26,7 +26,6 @@ namespace VantageWS
             readonly string userId;
             readonly Match parts;
             readonly DataTable stocks = new DataTable("Stocks");
-            readonly ILookup<(int, int), DataRow> values = Data.Tables["Values"].Rows.Cast<DataRow>().ToLookup(r => ((int)r["OSID"], (int)r["itemId"]));
 
             public ScreenQuery(string userId, string statement)
             {
@@ -203,12 +202,11 @@ namespace VantageWS
                         stock[column] = osid;
                         continue;
                     }
-                    DataRow[] periods = this.values[(osid, itemId)].OrderBy(r => (DateTime)r["date"]).ToArray();
-                    int latest = Array.FindLastIndex(periods, r => (DateTime)r["date"] <= DateTime.Today);
+                    DataRow[] periods = Series(stock, itemId);
+                    int latest = LastOnOrBefore(periods, DateTime.Today);
                     int i = (int)item["timeBack"] < 0 ? latest + n : latest - n;
                     if (latest < 0 || i < 0 || i >= periods.Length) continue;
-                    string raw = (string)periods[i]["value"];
-                    stock[column] = isText ? (object)raw : decimal.Parse(raw, NumberStyles.Float, CultureInfo.InvariantCulture);
+                    stock[column] = isText ? periods[i]["value"] : Number(periods[i]);
                 }
                 return "[" + column + "]";
             }
@@ -282,13 +280,13 @@ namespace VantageWS
             table.Columns.Add("formula", typeof(string));
             table.Columns.Add("top", typeof(int));
             table.Columns.Add("numrows", typeof(int));
-            table.Rows.Add(def.GetAttribute("formula"), ScreenInt(def.GetAttribute("top")), ScreenInt(def.GetAttribute("numrows")));
+            table.Rows.Add(def.GetAttribute("formula"), XmlInt(def.GetAttribute("top")), XmlInt(def.GetAttribute("numrows")));
 
             table = ds.Tables.Add("Universe");
             table.Columns.Add("ieflag", typeof(int));
             table.Columns.Add("OSID", typeof(int));
             foreach (XmlElement e in ScreenElements(doc, "universe/stock"))
-                table.Rows.Add(ScreenInt(e.GetAttribute("ieflag")), ScreenInt(e.GetAttribute("osid")));
+                table.Rows.Add(XmlInt(e.GetAttribute("ieflag")), XmlInt(e.GetAttribute("osid")));
 
             table = ds.Tables.Add("Layout");
             table.Columns.Add("isymbol", typeof(string));
@@ -304,7 +302,7 @@ namespace VantageWS
             {
                 string op = e.GetAttribute("itemop").Trim(), crop = e.GetAttribute("crop").Trim();
                 int opIndex = Array.IndexOf(relOps, op);
-                table.Rows.Add(e.GetAttribute("iteml"), opIndex >= 0 ? opIndex : ScreenInt(op), e.GetAttribute("itemr"),
+                table.Rows.Add(e.GetAttribute("iteml"), opIndex >= 0 ? opIndex : XmlInt(op), e.GetAttribute("itemr"),
                     crop.Equals("OR", StringComparison.OrdinalIgnoreCase) || crop == "1" ? 1 : 0);
             }
 
@@ -312,19 +310,13 @@ namespace VantageWS
             table.Columns.Add("sitem", typeof(string));
             table.Columns.Add("sorder", typeof(int));
             foreach (XmlElement e in ScreenElements(doc, "sort/item"))
-                table.Rows.Add(e.GetAttribute("sitem"), ScreenInt(e.GetAttribute("sorder")));
+                table.Rows.Add(e.GetAttribute("sitem"), XmlInt(e.GetAttribute("sorder")));
             return ds;
         }
 
         static IEnumerable<XmlElement> ScreenElements(XmlDocument doc, string path)
         {
-            return doc.SelectNodes("/screenData/" + path).Cast<XmlElement>().OrderBy(e => ScreenInt(e.GetAttribute("seq")));
-        }
-
-        static int ScreenInt(string value)
-        {
-            decimal d;
-            return decimal.TryParse(value, NumberStyles.Float, CultureInfo.InvariantCulture, out d) ? (int)d : 0;
+            return doc.SelectNodes("/screenData/" + path).Cast<XmlElement>().OrderBy(e => XmlInt(e.GetAttribute("seq")));
         }
 
         public bool ScreenRename(int id, string name, string description)
@@ -370,9 +362,9 @@ namespace VantageWS
                 RenameCalcReferences(row["calcName"].ToString(), def.GetAttribute("name"));
             row["calcName"] = def.GetAttribute("name");
             row["calcFormula"] = def.GetAttribute("formula");
-            row["calcType"] = ScreenInt(def.GetAttribute("type"));
-            row["calcLength"] = ScreenInt(def.GetAttribute("length"));
-            row["calcDecimal"] = ScreenInt(def.GetAttribute("decimal"));
+            row["calcType"] = XmlInt(def.GetAttribute("type"));
+            row["calcLength"] = XmlInt(def.GetAttribute("length"));
+            row["calcDecimal"] = XmlInt(def.GetAttribute("decimal"));
             row["calcScale"] = def.GetAttribute("scale");
             row["calcHeader"] = def.GetAttribute("header");
             return true;

@@ -71,6 +71,13 @@ namespace VantageWS
             return rows.Length > 0 ? rows[0] : null;
         }
 
+        // A number attribute of a saved report or screen; 0 when it is missing.
+        public static int XmlInt(string value)
+        {
+            decimal d;
+            return decimal.TryParse(value, NumberStyles.Float, CultureInfo.InvariantCulture, out d) ? (int)d : 0;
+        }
+
         public static int NextId(DataTable table, string column)
         {
             object max = table.Compute("max(" + column + ")", "");
