@@ -75,7 +75,7 @@ namespace VantageWS
                         if (m.Success)
                         {
                             value = m.Groups["value"].Value;
-                            decimals = m.Groups["int"].Success ? "0" : m.Groups["decimals"].Value;
+                            decimals = m.Groups["int"].Success ? "int" : m.Groups["decimals"].Value;
                         }
                     }
                     string name = Name(column, result.Columns.Count);
@@ -103,7 +103,7 @@ namespace VantageWS
                     return s.Length > int.Parse(length) ? s.Substring(0, int.Parse(length)) : s;
                 }
                 decimal d = Convert.ToDecimal(value, CultureInfo.InvariantCulture);
-                if (decimals == "0") return Math.Truncate(d).ToString(CultureInfo.InvariantCulture);
+                if (decimals == "int") return Math.Truncate(d).ToString(CultureInfo.InvariantCulture);
                 return Math.Round(d, int.Parse(decimals), MidpointRounding.AwayFromZero).ToString("F" + decimals, CultureInfo.InvariantCulture);
             }
 
