@@ -15,16 +15,18 @@ namespace Vantage.Tests
         static readonly FieldInfo text = typeof(MessageBox).GetNestedType("MessageBoxForm", BindingFlags.NonPublic)
             .GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance);
 
-        public static List<string> Answer(Action job, DialogResult answer = DialogResult.OK)
+        /// <summary>Runs job while a timer answers its message boxes; any other open form is handed to otherForm.</summary>
+        public static List<string> Answer(Action job, DialogResult answer = DialogResult.OK, Action<Form> otherForm = null)
         {
             List<string> texts = new List<string>();
             Timer timer = new Timer { Interval = 200 };
             timer.Tick += (s, e) =>
             {
-                foreach (Form box in Application.OpenForms.Cast<Form>().Where(f => f.GetType().DeclaringType == typeof(MessageBox)).ToList())
+                foreach (Form form in Application.OpenForms.Cast<Form>().ToList())
                 {
-                    texts.Add((string)text.GetValue(box));
-                    box.DialogResult = answer;
+                    if (form.GetType().DeclaringType != typeof(MessageBox)) { otherForm?.Invoke(form); continue; }
+                    texts.Add((string)text.GetValue(form));
+                    form.DialogResult = answer;
                 }
             };
             timer.Start();

@@ -15,44 +15,24 @@ namespace Vantage.Tests
         readonly Server server;
         public SignInTests(Server server) { this.server = server; }
 
-
-
-
         /// <summary>
         /// Runs action while a timer answers the modal windows it opens: message boxes are closed and
         /// their texts returned; the User Profile gets user demo, the next password and the server, then OK.
         /// </summary>
         List<string> Answer(Action action, params string[] passwords)
         {
-            List<string> texts = new List<string>();
             Queue<string> next = new Queue<string>(passwords);
             bool busy = false;
-            using (Timer timer = new Timer { Interval = 200 })
+            return MessageBoxes.Answer(action, DialogResult.OK, form =>
             {
-                timer.Tick += delegate
-                {
-                    foreach (Form form in Application.OpenForms.Cast<Form>().ToArray())
-                    {
-                        if (form.GetType().Name == "MessageBoxForm")
-                        {
-                            texts.Add(Field<string>(form, "msgbox_text"));
-                            form.Close();
-                        }
-                        else if (form is FrmUserProfile && !busy && next.Count > 0)
-                        {
-                            busy = true;
-                            Field<TextBox>(form, "txtUserId").Text = "demo";
-                            Field<TextBox>(form, "txtPassword").Text = next.Dequeue();
-                            Field<TextBox>(form, "txtWebServer").Text = "localhost:" + server.Port;
-                            // Clicked after the tick, so that the timer answers the boxes the click opens.
-                            form.BeginInvoke((Action)delegate { Field<Button>(form, "btnOK").PerformClick(); busy = false; });
-                        }
-                    }
-                };
-                timer.Start();
-                action();
-            }
-            return texts;
+                if (!(form is FrmUserProfile) || busy || next.Count == 0) return;
+                busy = true;
+                Field<TextBox>(form, "txtUserId").Text = "demo";
+                Field<TextBox>(form, "txtPassword").Text = next.Dequeue();
+                Field<TextBox>(form, "txtWebServer").Text = "localhost:" + server.Port;
+                // Clicked after the tick, so that the timer answers the boxes the click opens.
+                form.BeginInvoke((Action)delegate { Field<Button>(form, "btnOK").PerformClick(); busy = false; });
+            });
         }
 
         [Fact]
