@@ -209,8 +209,8 @@ namespace DALNORIA.Vantage.AddIn
         }
 
         /// <summary>
-        /// The code is stored upper-cased, but the "FS" test uses the original text, so "fs" gets
-        /// view index 0. A null code throws here.
+        /// The code is stored upper-cased, and "FS" in any case gets view index 2. A null code
+        /// throws here.
         /// </summary>
         public Category(int iPCatId, string sPName, string iPCode, int iPOrder, string sUserId) : this()
         {
@@ -219,7 +219,7 @@ namespace DALNORIA.Vantage.AddIn
             code = iPCode.ToUpper();
             userId = sUserId;
             order = iPOrder;
-            if (iPCode == "FS")
+            if (code == "FS")
             {
                 viewByIndex = 2;
             }
@@ -234,8 +234,8 @@ namespace DALNORIA.Vantage.AddIn
             catId = CatItem.catId;
             catName = CatItem.catName;
             code = CatItem.code;
-            lItems = CatItem.lItems;
-            lSubCategories = CatItem.lSubCategories;
+            lItems = new ArrayList(CatItem.lItems);
+            lSubCategories = new ArrayList(CatItem.lSubCategories);
             order = CatItem.order;
             userId = CatItem.userId;
             viewByIndex = CatItem.viewByIndex;

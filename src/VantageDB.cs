@@ -103,7 +103,7 @@ namespace DALNORIA.Vantage.AddIn
         {
             if (vantageWS != null)
             {
-                vantageWS.Url = "http://" + server + "/VantageWS/VantageWS.asmx";
+                vantageWS.Url = (VantageUser.UserDetails.UseSSL ? "https://" : "http://") + server + "/VantageWS/VantageWS.asmx";
             }
         }
 
@@ -152,6 +152,7 @@ namespace DALNORIA.Vantage.AddIn
                         if (webProxy != null && webProxy.Credentials != null)
                         {
                             errMsg = "Invalid Proxy or error accessing Proxy. Please check your Proxy settings in User Profile";
+                            throw new WebException(errMsg + Environment.NewLine + "[" + webEx.Message + "]", webEx.InnerException, webEx.Status, webEx.Response);
                         }
                         else
                         {
@@ -311,7 +312,8 @@ namespace DALNORIA.Vantage.AddIn
                 MemoryStream memIn = new MemoryStream(bytTickerList);
                 GZipStream gzipStrmIn = new GZipStream(memIn, CompressionMode.Decompress, true);
                 byte[] decompressed = new byte[bufLength];
-                gzipStrmIn.Read(decompressed, 0, bufLength);
+                int read = 0, n;
+                while (read < bufLength && (n = gzipStrmIn.Read(decompressed, read, bufLength - read)) > 0) read += n;
                 memIn.Close();
 
                 dsTable = new DataSet();
@@ -1084,7 +1086,7 @@ namespace DALNORIA.Vantage.AddIn
                 string dateInfo = VantageDate.Date.ConvertToCurrentCultureDateInfo(dictRow["dateInfo"].ToString(), true);
                 int dpFlag = Convert.ToInt32(dictRow["DPFlag"].ToString());
                 string sValue = "N/A";
-                if (dictRow["Value"] != null)
+                if (dictRow["Value"] != DBNull.Value)
                 {
                     sValue = dictRow["Value"].ToString();
                 }
@@ -1246,6 +1248,7 @@ namespace DALNORIA.Vantage.AddIn
                     dtTickerOrder.Columns.Add("Symbol", typeof(string));
                     dtTickerOrder.Columns.Add("TickerOrd", typeof(int));
 
+                    ctr = 0;
                     dtTickerOrder.BeginLoadData();
                     foreach (string t in tl)
                     {

@@ -141,7 +141,7 @@ namespace DALNORIA.Vantage.AddIn
 					{
 						return dt;
 					}
-					string timeBakString = DateInfo.Substring(pos);
+					string timeBakString = DateInfoUpper.Substring(pos);
 
 					timeBack =Convert.ToInt32 (timeBakString);
 				}
@@ -319,7 +319,7 @@ namespace DALNORIA.Vantage.AddIn
 			//Last day of the month
 			switch (month)
 			{
-				// Returns the day count of the month, using year % 4 for February.
+				// Returns the day count of the month, using the leap year rule for February.
 				case 1:
 				case 3:
 				case 5:
@@ -329,7 +329,7 @@ namespace DALNORIA.Vantage.AddIn
 				case 12:
 					return  31;
 				case 2: 
-					if((year % 4) == 0) 
+					if(DateTime.IsLeapYear(year)) 
 						return  29;
                     return	28;
 				default :  return 30;
@@ -547,17 +547,11 @@ namespace DALNORIA.Vantage.AddIn
 					// threshold ConvertXLDateInfoToTDC uses.
 					if (tb <= 10000)
 					{
-						if (symbol.Trim() != "")
-						{
-							dt = Convert.ToDateTime(DALNORIADate(dateInfo, symbol));
-
-						}
-						else
-						{
-							// Without a symbol, the absolute count goes to GetDate as a
-							// trading-day offset.
-							dt = GetDate(tb);
-						}
+						// Without a symbol, DALNORIADate takes December as the fiscal year end. A
+						// code that gives no date ("N/A") is returned unchanged.
+						object date = DALNORIADate(dateInfo, symbol);
+						if (!(date is DateTime)) return result;
+						dt = (DateTime)date;
 						hasValidDate = true;
 					}
 				}

@@ -144,6 +144,7 @@ namespace DALNORIA.Vantage.AddIn
 				string result = BaseKey.GetValue(accessCodeKey).ToString();
 				result = result.Trim();
 				if (result != "") accessCode = result;
+				BaseKey.Close();
 			}
 
 			//If Access code is null or AccessCode is not generated today
@@ -162,8 +163,9 @@ namespace DALNORIA.Vantage.AddIn
 
 				BaseKey = Microsoft.Win32.Registry.CurrentUser.CreateSubKey(regPath);
 				BaseKey.SetValue(userIdKey, userId);
-				BaseKey.SetValue(passwordKey, DecryptPassword(password));
+				BaseKey.SetValue(passwordKey, password);
 				BaseKey.SetValue(accessCodeKey, accessCode);
+				BaseKey.Close();
 				
 			}
 		}
@@ -342,8 +344,9 @@ namespace DALNORIA.Vantage.AddIn
 					if (BaseKey != null)
 					{
 						BaseKey.SetValue(userIdKey,OutInSplit[0]);
-						string pwToStore = DecryptPassword(OutInSplit[1]);
+						string pwToStore = OutInSplit[1];
 						BaseKey.SetValue(passwordKey,pwToStore);
+						BaseKey.Close();
 					}
 				}
 				catch

@@ -87,6 +87,18 @@ namespace Vantage.Tests
         }
 
         [Fact]
+        public void SignInKeepsThePasswordEncodedAndAProfileWithSslUsesHttps()
+        {
+            server.SignIn();
+            using (Microsoft.Win32.RegistryKey key = Microsoft.Win32.Registry.CurrentUser.OpenSubKey(@"SOFTWARE\ixletec\Ixletec\DalnoriaSec"))
+                Assert.Equal(VantageUser.UserDetails.Password, key.GetValue("PassWord"));
+            VantageUser.UserDetails.SetUserInfo("demo", VantageUser.UserDetails.EncryptPassword("demo"), "localhost:1", "", "True", "", "", "");
+            VantageUser.UserDetails.WriteUserProfile();
+            Answer(() => VantageData.VantageDB = new VantageDB());
+            Assert.StartsWith("https://localhost:1/", Field<DALNORIA.Vantage.AddIn.WS.VantageWS>(VantageData.VantageDB, "vantageWS").Url);
+        }
+
+        [Fact]
         public void PartialReadTakesStocksAndItemsFromTheCachedFiles()
         {
             server.SignIn();
