@@ -293,7 +293,8 @@ namespace DALNORIA.Vantage.AddIn
 		/// </summary>
         /// <param name="refreshAutoTag">The tag of element that by default will trigger auto refresh</param>
 		/// <returns>
-		/// Returns true if user profile was not initialized and process had to wait for Asyn call to complete
+		/// Returns true if user profile was not initialized and process had to wait for Asyn call to complete,
+		/// or if initialization failed before the data layer was created
 		/// </returns>
 		private bool InitializeVantage(string refreshAutoTag)
 		{
@@ -332,12 +333,14 @@ namespace DALNORIA.Vantage.AddIn
 				catch (WebException webExp)
 				{
 					MessageBox.Show("Error during Initalization" + Environment.NewLine + webExp.Message, "VELTETRA Vantage", MessageBoxButtons.OK, MessageBoxIcon.Error);
-					bWaitForProfile = false;
+					// Without a data layer the caller must not run its action; the next call tries
+					// again.
+					bWaitForProfile = (VantageData.VantageDB == null);
 				}
 				catch (Exception exp)
 				{
 					MessageBox.Show("Error during Initalization" + Environment.NewLine + exp.Message, "VELTETRA Vantage", MessageBoxButtons.OK, MessageBoxIcon.Error);
-					bWaitForProfile = false;
+					bWaitForProfile = (VantageData.VantageDB == null);
 				}
 			}
 			return bWaitForProfile;
@@ -400,11 +403,18 @@ namespace DALNORIA.Vantage.AddIn
                                 if (sUrlName != sAddInFullPath)
                                 {
                                     // The sheet is unprotected around ChangeLink and protected
-                                    // again afterwards; the empty catch below swallows link errors
-                                    // so opening the workbook is never blocked.
+                                    // again afterwards, also when ChangeLink fails; the empty
+                                    // catch below swallows link errors so opening the workbook is
+                                    // never blocked.
                                     XL.UnprotectSheet();
-                                    XL.ActiveWorkbook.ChangeLink(sUrlName, sAddInFullPath, XlLinkType.xlLinkTypeExcelLinks);
-                                    XL.ProtectSheet();
+                                    try
+                                    {
+                                        xlWkBook.ChangeLink(sUrlName, sAddInFullPath, XlLinkType.xlLinkTypeExcelLinks);
+                                    }
+                                    finally
+                                    {
+                                        XL.ProtectSheet();
+                                    }
                                 }
                             }
                         }
@@ -424,13 +434,16 @@ namespace DALNORIA.Vantage.AddIn
 				if (null != Wb)
 				{
 					Wb.NewSheet -= EventDel_NewSheet;
-					// Sheets can also hold chart sheets; the Worksheet cast then throws and the
-					// catch ends the unhook loop early.
+					arrWorkBookList.Remove(Wb);
+					// Sheets can also hold chart sheets, which are no Worksheet and are skipped.
 					for (int i = 1; i <= Wb.Sheets.Count; i++)
 					{
-						xlWk = (Worksheet)Wb.Sheets[i]; 
+						xlWk = Wb.Sheets[i] as Worksheet;
 						if (null != xlWk)
+						{
 							xlWk.Change -= EventDel_CellsChange;
+							arrWorkSheetList.Remove(xlWk);
+						}
 					}
 				}
 			}
@@ -439,8 +452,14 @@ namespace DALNORIA.Vantage.AddIn
 
 		private void xlNewWorkSheet(object obj)
 		{
-			Worksheet xlWk = (Worksheet)obj;
-			xlWk.Change += EventDel_CellsChange;
+			// A new chart sheet is no Worksheet and has no Change event; a new worksheet is kept
+			// referenced, as in xlWorkBookInitialize.
+			Worksheet xlWk = obj as Worksheet;
+			if (null != xlWk)
+			{
+				arrWorkSheetList.Add(xlWk);
+				xlWk.Change += EventDel_CellsChange;
+			}
 		}
 
 		private void xlActivate(Workbook Wb)
@@ -530,7 +549,8 @@ namespace DALNORIA.Vantage.AddIn
         public object DALNORIADate(string DateInfo,string Symbol)
 		{
 			object retVal = "N/A";
-			if(!InitializeVantage(tagFormulaRefresh))
+			// As in DALNORIA, a Refresh Sheet click being handled keeps its tag.
+			if(!InitializeVantage(this.CurrentButtonTag == tagRefreshWorkSheet ? tagRefreshWorkSheet : tagFormulaRefresh))
 			{
 				retVal = VantageDate.Date.DALNORIADate(DateInfo, Symbol);
 			}

@@ -438,7 +438,7 @@ namespace DALNORIA.Vantage.AddIn
                 {
                     // Any exception, including an unassigned Application, drops through to the
                     // registry lookup.
-                    verNo = decimal.Parse(XL.Application.Version);
+                    verNo = decimal.Parse(XL.Application.Version, CultureInfo.InvariantCulture);
                     return verNo;
                 }
                 catch
@@ -495,7 +495,7 @@ namespace DALNORIA.Vantage.AddIn
                     loc = addInKey.GetValue(keyName).ToString();
                     loc = loc.Trim();
                     loc = loc.TrimEnd(new char[] { '\\' });
-
+                    addInKey.Close();
                 }
 
                 return loc;
@@ -504,15 +504,18 @@ namespace DALNORIA.Vantage.AddIn
 
         /// <summary>
         /// Writes lbOnDemand to the add-in key's LoadBehavior value and does nothing when the key
-        /// is absent.
+        /// is absent. The key is opened for writing here; AddInRegistryKey opens it read-only.
         /// </summary>
         public static void SetOnDemandLoad()
         {
             string keyName = defRegAddInloadBehaviour;
 
-            Microsoft.Win32.RegistryKey addInKey = AddInRegistryKey;
+            Microsoft.Win32.RegistryKey addInKey = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(defRegAddInName, true);
             if (addInKey != null)
+            {
                 addInKey.SetValue(keyName, lbOnDemand);
+                addInKey.Close();
+            }
         }
 
         public static void UnprotectSheet()
@@ -633,10 +636,10 @@ namespace DALNORIA.Vantage.AddIn
                             }
                         }
                     }
-                    else
+                    else if (areaRange.Value2 != null)
                     {
-                        // An empty single-cell area has a null Value2, which throws here, and the
-                        // catch then discards every symbol already gathered.
+                        // An empty single-cell area has a null Value2 and is skipped, as blank
+                        // cells are above.
                         distSym = areaRange.Value2.ToString().ToUpper();
                         if (VantageData.HTStocksSymbol.ContainsKey(distSym))
                             symbols += distSym + ",";
@@ -900,7 +903,8 @@ namespace DALNORIA.Vantage.AddIn
                 // Column 52 gives quotient 2 and remainder 0; the quotient drops to 1, so "A" plus
                 // "Z" makes "AZ".
                 if (xlColInDecimal == 0) xlColAlpha--;
-                retAddress = alpArray[xlColAlpha].ToString();
+                // Columns 677 to 702 give quotient 26, which is Z at index 0.
+                retAddress = alpArray[xlColAlpha % 26].ToString();
             }
 
             retAddress += alpArray[xlColInDecimal].ToString();
@@ -915,7 +919,7 @@ namespace DALNORIA.Vantage.AddIn
         {
             try
             {
-                // Set back to true only after a successful paste and restore.
+                // Set back to true when the paste ends, whether it succeeded or not.
                 VantageData.CallDB = false;
 
                 // Snapshot taken before the clipboard is replaced; GetFormats(true) also lists
@@ -936,18 +940,26 @@ namespace DALNORIA.Vantage.AddIn
                 Clipboard.SetDataObject(htmString);
 
                 // Must run between the two clipboard writes: earlier it would paste the user's
-                // content, later it would find the content already restored.
-                XL.ActiveSheet.Paste();
-
-                Clipboard.SetDataObject(tempDataObject);
-
-                VantageData.CallDB = true;
+                // content, later it would find the content already restored. The user's content is
+                // put back even when the paste fails.
+                try
+                {
+                    XL.ActiveSheet.Paste();
+                }
+                finally
+                {
+                    Clipboard.SetDataObject(tempDataObject);
+                }
             }
             catch (Exception ex)
             {
                 MessageBox.Show(ex.Message,
                             "Error - Display Data",
                             MessageBoxButtons.OK, MessageBoxIcon.Hand);
+            }
+            finally
+            {
+                VantageData.CallDB = true;
             }
         }
 

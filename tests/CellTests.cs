@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Data;
 using System.Globalization;
 using System.Linq;
@@ -6,6 +7,7 @@ using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
 using DALNORIA.Vantage.AddIn;
+using Microsoft.Office.Core;
 using Microsoft.Office.Interop.Excel;
 using Xunit;
 using static Vantage.Tests.PrivateMembers;
@@ -56,6 +58,51 @@ namespace Vantage.Tests
                 Assert.IsType<decimal>(v[7]);
                 Assert.Equal(v[8], v[7]);
                 Assert.Equal("N/A", v[9]);
+            }
+        }
+
+        [Fact]
+        public void RefreshSheetAfterAFailedFetchRequestsTheValuesAgainBehindADateFormula()
+        {
+            using (AddInHost host = new AddInHost())
+            {
+                server.SignIn();
+                typeof(Connect).GetProperty("AutoRefresh", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(host.Connect, false);
+                Worksheet ws = (Worksheet)host.App.ActiveSheet;
+                ws.Cells(1, 1).Value2 = "=WONDATE(\"CA-1\",\"\")";
+                ws.Cells(2, 1).Value2 = "=DALNORIA(\"SALES\",\"BRMI\",\"X-12/31/2025\")";
+                // The server cannot be reached for one fetch: the value stays N/A.
+                var service = VantageData.VantageDB.VantageWebSvc;
+                string url = service.Url;
+                service.Url = "http://localhost:1/VantageWS/VantageWS.asmx";
+                Assert.False(VantageData.VantageDB.RefreshValueTable());
+                service.Url = url;
+
+                CommandBarButton refresh = (CommandBarButton)host.App.CommandBars["VELTETRA Vantage"].Controls["Refresh Sheet"];
+                List<string> texts = MessageBoxes.Answer(delegate
+                {
+                    refresh.Execute();
+                    for (DateTime end = DateTime.Now.AddSeconds(20); !(ws.Cells(2, 1).Value2 is decimal) && DateTime.Now < end; )
+                        System.Windows.Forms.Application.DoEvents();
+                });
+                Assert.Empty(texts);
+                Assert.Equal(4645.80m, ws.Cells(2, 1).Value2);
+            }
+        }
+
+        [Fact]
+        public void AFailedPasteGivesTheUserTheirClipboardBackAndCallsTheServerAgain()
+        {
+            using (AddInHost host = new AddInHost())
+            {
+                // With no workbook open there is no sheet to paste into.
+                foreach (Workbook wb in host.App.Workbooks.Cast<Workbook>().ToList())
+                    host.App.Close(wb);
+                Clipboard.SetDataObject("mine", true);
+                VantageData.CallDB = true;
+                Assert.Single(MessageBoxes.Answer(() => XL.PasteData("<tr><td>x</td></tr>")));
+                Assert.Equal("mine", Clipboard.GetText());
+                Assert.True(VantageData.CallDB);
             }
         }
 

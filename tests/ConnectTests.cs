@@ -1,9 +1,13 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using DALNORIA.Vantage.AddIn;
 using Microsoft.Office.Core;
+using Microsoft.Office.Interop.Excel;
+using Microsoft.Win32;
 using Xunit;
+using static Vantage.Tests.PrivateMembers;
 
 namespace Vantage.Tests
 {
@@ -68,6 +72,36 @@ namespace Vantage.Tests
                              new object[] { toolbar.Left, toolbar.Top, toolbar.RowIndex, toolbar.Position });
                 Assert.Equal(MsoButtonState.msoButtonDown, ((CommandBarButton)toolbar.Controls["Auto Refresh"]).State);
                 Assert.Equal("Auto Refresh On", ((CommandBarButton)Menu(next).Controls.Single(c => c.Tag == "MnuAuto Refresh")).Caption);
+            }
+        }
+
+        [Fact]
+        public void SetOnDemandLoadWritesLoadBehaviorOfTheRegisteredAddIn()
+        {
+            try
+            {
+                XL.SetOnDemandLoad();
+                using (RegistryKey key = Registry.LocalMachine.OpenSubKey(Host.AddInsKey + @"\DALNORIA.TalreRio"))
+                    Assert.Equal(8, key.GetValue("LoadBehavior"));
+            }
+            finally
+            {
+                Host.Register("DALNORIA.TalreRio", AddInHost.Folder);
+            }
+        }
+
+        [Fact]
+        public void SignInRepointsTheAddInLinkOfAWorkbookThatIsNotActive()
+        {
+            using (AddInHost host = new AddInHost())
+            {
+                Workbook moved = host.App.Workbooks[1];
+                Field<List<string>>(moved, "links").Add(@"C:\Old\VELTETRA Vantage.xla");
+                host.App.Workbooks.Add();
+                Call(host.Connect, "InitializeXLEvents");
+                Array links = (Array)moved.LinkSources(XlLinkType.xlLinkTypeExcelLinks);
+                Assert.Equal(1, links.Length);
+                Assert.Equal(XL.AddInFullPath, links.GetValue(1));
             }
         }
     }

@@ -165,8 +165,17 @@ namespace Microsoft.Office.Interop.Excel
             return ws;
         }
 
-        /// <summary>The workbook's links to other files: none in the stand-in, as for a new book.</summary>
-        public object LinkSources(object Type) { return links.Count == 0 ? null : links.ToArray(); }
+        /// <summary>
+        /// The workbook's links to other files, a 1-based array as in Excel's: none in the
+        /// stand-in, as for a new book.
+        /// </summary>
+        public object LinkSources(object Type)
+        {
+            if (links.Count == 0) return null;
+            Array sources = Array.CreateInstance(typeof(object), new[] { links.Count }, new[] { 1 });
+            for (int i = 0; i < links.Count; i++) sources.SetValue(links[i], i + 1);
+            return sources;
+        }
 
         public void ChangeLink(string Name, string NewName, XlLinkType Type)
         {

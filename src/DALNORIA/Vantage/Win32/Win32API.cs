@@ -200,16 +200,28 @@ namespace DALNORIA.Vantage.Win32
         public static extern int CallWindowProcA(IntPtr lpPrevWndFunc, IntPtr hwnd, int MSG, IntPtr wParam, IntPtr lParam);
 
         /// <summary>
-        /// Window procedures use the stdcall convention on 32-bit Windows, not Cdecl. The delegate
-        /// must stay referenced while installed, or the collector can free it while native code
-        /// still calls it.
+        /// Window procedures use the stdcall convention on 32-bit Windows. The delegate must stay
+        /// referenced while installed, or the collector can free it while native code still calls
+        /// it.
         /// </summary>
-        [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
+        [UnmanagedFunctionPointer(CallingConvention.StdCall)]
         public delegate Int64 Win32WndProc(IntPtr hwnd, int msg, IntPtr wParam, IntPtr lParam);
+        /// <summary>
+        /// SetWindowLong takes a 32-bit LONG, so a 64-bit process goes through SetWindowLongPtr,
+        /// which 32-bit user32 does not export.
+        /// </summary>
+        public static IntPtr SetWindowLong(IntPtr hWnd, int nIndex, Win32WndProc newProc)
+        {
+            return SetWindowLong(hWnd, nIndex, Marshal.GetFunctionPointerForDelegate(newProc));
+        }
+        public static IntPtr SetWindowLong(IntPtr hWnd, int nIndex, IntPtr newProc)
+        {
+            return IntPtr.Size == 8 ? SetWindowLongPtr(hWnd, nIndex, newProc) : SetWindowLong32(hWnd, nIndex, newProc);
+        }
+        [DllImport("user32", EntryPoint = "SetWindowLong")]
+        private static extern IntPtr SetWindowLong32(IntPtr hWnd, int nIndex, IntPtr newProc);
         [DllImport("user32")]
-        public static extern IntPtr SetWindowLong(IntPtr hWnd, int nIndex, Win32WndProc newProc);
-        [DllImport("user32")]
-        public static extern IntPtr SetWindowLong(IntPtr hWnd, int nIndex, IntPtr newProc);
+        private static extern IntPtr SetWindowLongPtr(IntPtr hWnd, int nIndex, IntPtr newProc);
 
         //FindWindow finds window, returns pointer
         [DllImport( "user32.dll" )]
@@ -222,13 +234,13 @@ namespace DALNORIA.Vantage.Win32
         /// PreserveSig false turns a failing HRESULT into an exception instead of a return code.
         /// </summary>
         [DllImport("olepro32.dll", PreserveSig = false)]
-        public static extern int OleCreatePictureIndirect(ref PICTDESC pPictDesc, ref Guid riid, bool fOwn, out stdole.IPictureDisp ppvObj);
+        public static extern void OleCreatePictureIndirect(ref PICTDESC pPictDesc, ref Guid riid, bool fOwn, out stdole.IPictureDisp ppvObj);
         /// <summary>
-        /// The comctl32 function takes handle- and pointer-sized arguments, not fixed 64-bit ones;
-        /// the Int64 parameters match them only in a 64-bit process.
+        /// The comctl32 function takes a handle, a pointer-sized bitmap id, a UINT and an int, and
+        /// returns a bitmap handle.
         /// </summary>
         [DllImport("comctl32.dll")]
-        public static extern Int64 CreateMappedBitmap(Int64 hInstance, Int64 iBitmap, Int64 wFlags, ref ColorMap lpColorMap, Int64 iNumMaps);
+        public static extern IntPtr CreateMappedBitmap(IntPtr hInstance, IntPtr iBitmap, UInt32 wFlags, ref ColorMap lpColorMap, Int32 iNumMaps);
         #endregion
     }
 }
