@@ -2,9 +2,9 @@
  * Extends a data-grid text column so that its edit box has a right-click menu with item lookup
  * plus cut, copy and paste, and raises CriteriaChanged whenever the edit box loses focus. The
  * lookup strips surrounding parentheses from the cell text and tries the calc table first, then
- * the item table, in VantageData. If both miss, it splits trailing digits off as a timeback and
- * checks them against that item's TimeBack. A found item goes to GotoItemDefinition subscribers; a
- * failure shows an error box and raises nothing.
+ * the item table, in VantageData. If both miss, it splits trailing digits off the stripped text as
+ * a timeback and checks them against that item's TimeBack. A found item goes to
+ * GotoItemDefinition subscribers; a failure shows an error box and raises nothing.
  */
 using System;
 using System.Windows.Forms;
@@ -98,7 +98,7 @@ namespace DALNORIA.Vantage.AddIn
             string ret;
 
             string txt = this.TextBox.Text;
-            txt=txt.Trim();
+            txt=txt.Trim().TrimStart('(').TrimEnd(')');
             // TrimEnd strips only trailing digits, so digits inside the mnemonic survive: "A1B22"
             // gives "A1B" and timeback 22.
             itemid = txt.TrimEnd(charsToTrim);
@@ -151,8 +151,8 @@ namespace DALNORIA.Vantage.AddIn
             //remove the surrounding ()
             string mn1, mnrtn;
             // Only leading and trailing parentheses are removed, so "(X)" and "((X" both become
-            // "X". FindHistoricalItem later reads the raw TextBox text again, trimmed of
-            // whitespace only.
+            // "X". FindHistoricalItem later reads the TextBox text again, trimmed of whitespace
+            // and of the same parentheses.
             mn1 = mn.TrimStart('(');
             mnrtn = mn1.TrimEnd(')');
 

@@ -296,13 +296,19 @@ namespace DALNORIA.Vantage.AddIn
 					// Rename the Calc on the server
 					if( VantageData.VantageDB.VantageWebSvc.CalcRename(selCalc.ItemId, newName))
 					{
-						// Rename the Calc on client
+						// Rename the Calc on client; HTCalcsSymbol is keyed by the name
+						VantageData.HTCalcsSymbol.Remove(selCalc.Name);
 						selCalc.Name = newName;
+						VantageData.HTCalcsSymbol[newName] = selCalc;
+						VantageData.CalcsChanged(this);
 					}
+					else
+						e.CancelEdit = true;
 				}
 			}
 			catch (Exception ex)
 			{
+				e.CancelEdit = true;
 				MessageBox.Show(ex.Message);
 			}
 		}
@@ -342,6 +348,7 @@ namespace DALNORIA.Vantage.AddIn
 			// A new item with ItemId 0; the editor decides how to save it.
 			frmEdit.Calc = new CalcItem(0,"","","",0,10,0,"1","");
 			DialogResult res = frmEdit.ShowDialog();
+			frmEdit.Dispose();
 
 			// Any result other than Cancel, including closing the window in other ways, reloads
 			// the list from HTCalcs.
@@ -360,6 +367,7 @@ namespace DALNORIA.Vantage.AddIn
 				FrmCalcEditor frmEdit = new FrmCalcEditor();
 				frmEdit.Calc = selCalc;
 				DialogResult res = frmEdit.ShowDialog();
+				frmEdit.Dispose();
 
 				if (res != DialogResult.Cancel)
 				{
@@ -378,11 +386,13 @@ namespace DALNORIA.Vantage.AddIn
 			{
 				if (MessageBox.Show("Are you sure you want to delete the Calc?","Delete",MessageBoxButtons.YesNo, MessageBoxIcon.Question) == DialogResult.Yes)
 				{
-					// The row is removed only after the server confirms the delete; HTCalcs is not
-					// changed here.
+					// The row and the calc are removed only after the server confirms the delete.
 					if( VantageData.VantageDB.VantageWebSvc.CalcDelete(selCalc.ItemId))
 					{
 						// Delete the selected item
+						VantageData.HTCalcs.Remove(selCalc.ItemId);
+						VantageData.HTCalcsSymbol.Remove(selCalc.Symbol);
+						VantageData.CalcsChanged(this);
 						lvCalcs.SelectedItems[0].Remove();
 					}
 				}

@@ -83,7 +83,7 @@ namespace DALNORIA.Vantage.AddIn
             this.ShowInTaskbar = false;
             this.StartPosition = System.Windows.Forms.FormStartPosition.Manual;
             this.Text = "FrmHistoryItem";
-            this.Closing += new System.ComponentModel.CancelEventHandler(this.FrmHistoryItem_Closing);
+            this.FormClosing += new System.Windows.Forms.FormClosingEventHandler(this.FrmHistoryItem_Closing);
             this.ResumeLayout(false);
 
         }
@@ -143,7 +143,7 @@ namespace DALNORIA.Vantage.AddIn
                 // The name is lowercased first because ToTitleCase leaves all-caps words
                 // unchanged. The fixed en-US culture keeps the casing the same across user
                 // locales.
-                item.Name = mTextInfo.ToTitleCase(item.Name.ToLower());
+                item.Name = mTextInfo.ToTitleCase(mTextInfo.ToLower(item.Name));
                 // Each variant's symbol is the base symbol plus its index. TimeBack is set to 0 so
                 // the variant does not count as having history of its own.
                 item.Symbol = item.Symbol + i.ToString();
@@ -153,10 +153,11 @@ namespace DALNORIA.Vantage.AddIn
             }
         }
 
-        private void FrmHistoryItem_Closing(object sender, System.ComponentModel.CancelEventArgs e)
+        private void FrmHistoryItem_Closing(object sender, System.Windows.Forms.FormClosingEventArgs e)
         {
-            // Closing only hides the window so it can be reused. The instance is never disposed by
-            // the user closing it.
+            // The user closing it only hides the window so it can be reused. The instance is
+            // never disposed by the user closing it; an exit or shutdown closes it.
+            if (e.CloseReason != CloseReason.UserClosing) return;
             this.Hide();
             e.Cancel = true;
         }

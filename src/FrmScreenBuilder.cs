@@ -162,6 +162,7 @@ namespace DALNORIA.Vantage.AddIn
 		/// </summary>
 		protected override void Dispose( bool disposing )
 		{
+			ScreenBuilder.Screen.RunScreenCompleted -= new System.EventHandler(Screen_RunScreenCompleted);
 			if( disposing )
 			{
 				if (components != null) 
@@ -2316,6 +2317,7 @@ namespace DALNORIA.Vantage.AddIn
 						ccItem = VantageData.HTCalcsSymbol[str] as CalcItem;			
 						itemID = ccItem.ItemId;
 						where = string.Format("${0}$", itemID);
+						if(token1[i].StartsWith("(")) where = string.Format("({0}", where);
 						type = "Int32";					
 					}
 					else
@@ -2340,6 +2342,7 @@ namespace DALNORIA.Vantage.AddIn
 						ccItem = VantageData.HTCalcsSymbol[str] as CalcItem;			
 						itemID = ccItem.ItemId;
 						str3 = string.Format("${0}$", itemID);							
+						if(token3[i].EndsWith(")")) str3 = string.Format("{0})", str3);
 					}
 					else
 					{
@@ -2351,12 +2354,12 @@ namespace DALNORIA.Vantage.AddIn
 						}
 						else
 						{
-							// For a string item, an unknown right-hand side becomes a quoted
-							// literal. Embedded quotes are doubled, except one in first position
-							// after trimming.
+							// For a string item, an unknown right-hand side, less its closing
+							// parentheses, becomes a quoted literal. Embedded quotes are doubled,
+							// except one in first position after trimming.
 							if(type == "String")
 							{									
-								str3 = token3[i];									
+								str3 = str;									
 								str3 = str3.TrimStart('\'');
 								str3 = str3.TrimEnd('\'');
 								int strCnt = str3.IndexOf('\'');
@@ -2865,6 +2868,8 @@ namespace DALNORIA.Vantage.AddIn
 
 		private void ShowCount(IAsyncResult ar)
 		{
+			// The callback comes on a worker thread; the controls are changed on the form's own.
+			if (InvokeRequired) { BeginInvoke(new AsyncCallback(ShowCount), ar); return; }
 			try
 			{			
 				int result = VantageData.VantageDB.VantageWebSvc.EndScreenCount(ar);
@@ -2918,7 +2923,6 @@ namespace DALNORIA.Vantage.AddIn
 				string description = frm.Description;
                 if (description == null || description == "")
                     description = frm.sName;
-				screen = new ScreenList(0, frm.sName, description, "0");
 
 				// Overwriting reuses the stored ScreenList, so its ItemId makes Save update that
 				// screen instead of creating a new one. Answering No saves nothing.
@@ -3369,8 +3373,7 @@ namespace DALNORIA.Vantage.AddIn
 
                 int screenId = screen.ItemId;
 
-                // When the service returns false, nothing is registered, yet Save still returns
-                // true.
+                // When the service returns false, nothing is registered and Save fails.
                 if (VantageData.VantageDB.VantageWebSvc.ScreenSave(xmlDoc, ref screenId))
                 {
                     if (screen.ItemId == 0) // a new screen, so register ItemId
@@ -3379,6 +3382,11 @@ namespace DALNORIA.Vantage.AddIn
                         VantageData.HTScreens.Add(screen.Name, screen);
                         l(this); // tell calling form to refresh its list
                     }
+                }
+                else
+                {
+                    errMsg = string.Format("{0} could not be saved.", Name);
+                    return false;
                 }
 			}
 			catch(Exception ex)

@@ -42,8 +42,7 @@ namespace DALNORIA.Vantage.AddIn
             lstItemsComparer = new ListViewItemComparer();
 
             RefreshScreenList();
-            // This form subscribes to a static event and never unsubscribes, so the handler keeps
-            // firing for this instance after it closes.
+            // A static event: Dispose unsubscribes, so a closed list is not kept alive by it.
             ScreenBuilder.Screen.RunScreenCompleted += new EventHandler(Screen_RunScreenCompleted);
         }
 
@@ -52,6 +51,7 @@ namespace DALNORIA.Vantage.AddIn
         /// </summary>
         protected override void Dispose(bool disposing)
         {
+            ScreenBuilder.Screen.RunScreenCompleted -= new EventHandler(Screen_RunScreenCompleted);
             if (disposing)
             {
                 if (components != null)
@@ -219,7 +219,9 @@ namespace DALNORIA.Vantage.AddIn
         private void tsScreenList_ItemClicked(object sender, ToolStripItemClickedEventArgs e)
         {
             // Buttons are dispatched by their Tag text, not by reference, so a new toolbar button
-            // needs a Tag matching one of these cases. Items without a Tag would throw here.
+            // needs a Tag matching one of these cases. Items without a Tag, such as the separator,
+            // do nothing.
+            if (e.ClickedItem.Tag == null) return;
             string pressedButton = e.ClickedItem.Tag.ToString().ToUpper();
             switch (pressedButton)
             {
@@ -301,7 +303,8 @@ namespace DALNORIA.Vantage.AddIn
         private void ShowScreenBuilder()
         {
             // An already open builder is reused as it is. Its screen data and title are not
-            // replaced, so the second overload only applies them when it creates the window.
+            // replaced, so the second overload makes a new window for a screen the open one
+            // does not show.
             if (frmScreenBuilder == null || frmScreenBuilder.IsDisposed)
             {
                 frmScreenBuilder = new FrmScreenBuilder();
@@ -321,7 +324,7 @@ namespace DALNORIA.Vantage.AddIn
 
         private void ShowScreenBuilder(DataSet screenData, ScreenList screenList)
         {
-            if (frmScreenBuilder == null || frmScreenBuilder.IsDisposed)
+            if (frmScreenBuilder == null || frmScreenBuilder.IsDisposed || frmScreenBuilder.Screen != screenList)
             {
                 frmScreenBuilder = new FrmScreenBuilder();
                 frmScreenBuilder.ScreenData = screenData;

@@ -839,7 +839,7 @@ namespace DALNORIA.Vantage.AddIn {
                                 currDDI = g;
                                 bAdd = true;
                                 if (g == null) {
-                                    bAdd = false;
+                                    continue;
                                 }
                                 if (dateType != DATETYPE_ALL && g.DateType != dateType) {
                                     bAdd = false;
@@ -1303,6 +1303,7 @@ namespace DALNORIA.Vantage.AddIn {
             FrmCalcEditor frm = new FrmCalcEditor();
             frm.Calc = new CalcItem(0, "", "", "", 0, 10, 0, "1", "");
             frm.ShowDialog();
+            frm.Dispose();
         }
 
         private void OnEdit() {
@@ -1310,6 +1311,7 @@ namespace DALNORIA.Vantage.AddIn {
                 FrmCalcEditor frm = new FrmCalcEditor();
                 frm.Calc = SelCalc;
                 frm.ShowDialog();
+                frm.Dispose();
             }
         }
 
@@ -1374,8 +1376,9 @@ namespace DALNORIA.Vantage.AddIn {
                         }
                     }
                     if (!bFoundDuplCalcName) {
-                        // The name changes locally only after the service accepts it. The
-                        // HTCalcsSymbol entry is removed and added again under the new name.
+                        // The name changes locally only after the service accepts it; a refusal
+                        // cancels the edit. The HTCalcsSymbol entry is removed and added again
+                        // under the new name.
                         if (VantageData.VantageDB.VantageWebSvc.CalcRename(SelCalc.ItemId, newCalcCaption)) {
                             VantageData.HTCalcsSymbol.Remove(SelCalc.Name);
                             SelCalc.Name = newCalcCaption;
@@ -1383,6 +1386,8 @@ namespace DALNORIA.Vantage.AddIn {
                             if (CalcRenamed != null) {
                                 CalcRenamed(this, SelCalc);
                             }
+                        } else {
+                            e.CancelEdit = true;
                         }
                     }
                 }
@@ -1410,7 +1415,7 @@ namespace DALNORIA.Vantage.AddIn {
 
 			//De - Duping keyproject
 			String sAllWords = sLower.Replace("  "," ");
-			String[] sAnyWords = sAllWords.Split(' ');
+			String[] sAnyWords = sAllWords.Split(new char[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
 			string itemName = "";
 			if(keyWord.Trim() != "") {
 				lstSearch.BeginUpdate();

@@ -63,6 +63,27 @@ namespace Vantage.Tests
                 Assert.Equal(Direct("{6001[0]} / {6004[0]} > 10"), Count(frm, new object[] { "SALESPS", 0, "10", 0 }));
                 Assert.Equal(Direct("{6001[0]} > {6001[1]}"), Count(frm, new object[] { "SALES", 0, "SALES1", 0 }));
 
+                // Grouping parentheses on a calc and after a quoted text stay in the where clause.
+                Assert.Equal(Direct("({6001[0]} / {6004[0]} > 10 or {6020[0]} < {6001[0]} / {6004[0]}) and {6003[0]} > 1"),
+                    Count(frm, new object[] { "(SALESPS", 0, "10", 1 }, new object[] { "PRICE", 1, "SALESPS)", 0 }, new object[] { "EPS", 0, "1", 0 }));
+                Assert.Equal(2, Count(frm, new object[] { "(SYMBOL", 2, "'BRMI'", 1 }, new object[] { "SYMBOL", 2, "'CALV')", 0 }));
+
+                // Go to Item Definition finds a history item written in parentheses.
+                DataGridTextColumn column = (DataGridTextColumn)grid.TableStyles[0].GridColumnStyles[0];
+                CustomItem found = null;
+                column.GotoItemDefinition += item => found = item;
+                column.TextBox.Text = "(SALES1)";
+                Assert.Empty(Answer(() => Call(column, "mnuTxtDef_Click", null, EventArgs.Empty)));
+                Assert.Equal("SALES", found.Symbol);
+
+                // The stock count is shown on the form's own thread.
+                TextBox stockCount = (TextBox)Field<object>(frm, "txtStockCount");
+                int thread = 0;
+                stockCount.TextChanged += (s, e) => thread = System.Threading.Thread.CurrentThread.ManagedThreadId;
+                Call(frm, "btnStockCount_Click", null, EventArgs.Empty);
+                for (int i = 0; i < 300 && thread == 0; i++) { Application.DoEvents(); System.Threading.Thread.Sleep(50); }
+                Assert.Equal(System.Threading.Thread.CurrentThread.ManagedThreadId, thread);
+
                 int all = Count(frm);
                 ((TextBox)Field<object>(frm, "txtSymbol")).Text = "BRMI, CALV";
                 Call(frm, "btnExclude_Click");
@@ -126,8 +147,16 @@ namespace Vantage.Tests
                 Assert.Equal("QRWE", ((ListBox)Field<object>(edit, "lstExclude")).Items[0]);
                 Assert.Equal(3m, ((NumericUpDown)Field<object>(edit, "cmbNumRows")).Value);
                 Assert.Equal("SALES1", ((DataTable)((DataGrid)Field<object>(edit, "dataGridLayoutSort")).DataSource).Rows[0]["SortItem"]);
-                edit.Dispose();
+
+                // Save As under a taken name answered No keeps the screen being edited.
+                WhenShown<FrmScreenSaveAs>(f => { f.sName = name; f.DialogResult = DialogResult.OK; });
+                Assert.Single(Answer(() => Call(edit, "btnSaveAs_Click", null, EventArgs.Empty), DialogResult.No));
+                Assert.Same(saved, edit.Screen);
+
+                // A save that the server refuses (the screen is gone there) fails.
                 Assert.True(VantageData.VantageDB.VantageWebSvc.ScreenDelete(saved.ItemId));
+                Assert.False((bool)Call(edit, "Save", args));
+                edit.Dispose();
                 VantageData.HTScreens.Remove(name);
             }
         }
@@ -143,6 +172,8 @@ namespace Vantage.Tests
                 using (FrmScreenList list = (FrmScreenList)Field<object>(host.Connect, "frmScreenList"))
                 {
                     ListView screens = (ListView)Field<object>(list, "lvScreens");
+                    // A click on the toolbar's separator does nothing.
+                    Call(list, "tsScreenList_ItemClicked", null, new ToolStripItemClickedEventArgs((ToolStripItem)Field<object>(list, "toolStripSeparator1")));
 
                     // New, then Save from the builder: the screen appears in the open list.
                     Call(list, "OnNew");
@@ -172,10 +203,17 @@ namespace Vantage.Tests
                         "Select top 3 isnull(convert(varchar(10), ({6160})),'N/A') from x where {6027} = 1 order by {6001[1]} DESC").Tables[0];
                     Assert.Equal(expected.Rows.Cast<DataRow>().Select(r => r[0]), new[] { 2, 3, 4 }.Select(r => sheet.Cells(r, 1).Value2));
 
-                    // Edit: a builder filled from the server's copy.
-                    Call(list, "OnEdit");
-                    using (FrmScreenBuilder builder = (FrmScreenBuilder)Field<object>(list, "frmScreenBuilder"))
-                        Assert.Equal(3m, ((NumericUpDown)Field<object>(builder, "cmbNumRows")).Value);
+                    // Edit: a builder filled from the server's copy, also while the builder of a New is open.
+                    Call(list, "OnNew");
+                    using ((FrmScreenBuilder)Field<object>(list, "frmScreenBuilder"))
+                    {
+                        Call(list, "OnEdit");
+                        using (FrmScreenBuilder builder = (FrmScreenBuilder)Field<object>(list, "frmScreenBuilder"))
+                        {
+                            Assert.Equal(3m, ((NumericUpDown)Field<object>(builder, "cmbNumRows")).Value);
+                            Assert.EndsWith("-- " + name, builder.Text);
+                        }
+                    }
 
                     // Rename through the Save As dialog renames the cached screen and the list row.
                     WhenShown<FrmScreenSaveAs>(f => { f.sName = name + " B"; f.DialogResult = DialogResult.OK; });
@@ -240,6 +278,73 @@ namespace Vantage.Tests
                     Assert.DoesNotContain(calcs.Nodes.Cast<TreeNode>(), n => n.Text.StartsWith(name));
                     server.SignIn();
                     Assert.DoesNotContain(VantageData.HTCalcs.Values.Cast<CalcItem>(), c => c.Name.StartsWith(name));
+
+                    // Search for any of the words, with extra spaces, lists only names holding one of them.
+                    ((TextBox)Field<object>(items, "txtSearch")).Text = " sales   eps ";
+                    ((ComboBox)Field<object>(items, "cmbSearchOption")).SelectedIndex = 1;
+                    Call(items, "StartSearch");
+                    ListView found = (ListView)Field<object>(items, "lstSearch");
+                    Assert.Equal(5, found.Items.Count);
+                    Assert.All(found.Items.Cast<ListViewItem>(), i => Assert.Matches("(?i)sales|eps", i.Text));
+                }
+            }
+
+            // The history window only hides when the user closes it; an exit closes it.
+            using (FrmHistoryItem history = new FrmHistoryItem())
+            {
+                FormClosingEventArgs user = new FormClosingEventArgs(CloseReason.UserClosing, false), exit = new FormClosingEventArgs(CloseReason.ApplicationExitCall, false);
+                Call(history, "FrmHistoryItem_Closing", null, user);
+                Call(history, "FrmHistoryItem_Closing", null, exit);
+                Assert.True(user.Cancel);
+                Assert.False(exit.Cancel);
+            }
+        }
+
+        [Fact]
+        public void CalcListDeletesAndRenamesCalcsInTheCalcs()
+        {
+            string name = "CALC" + Guid.NewGuid().ToString("N").Substring(0, 8).ToUpper();
+            using (new AddInHost())
+            {
+                server.SignIn();
+                using (FrmCalcList frm = new FrmCalcList())
+                {
+                    frm.Show();
+                    ListView list = (ListView)Field<object>(frm, "lvCalcs");
+                    foreach (string n in new[] { name + "A", name + "B" })
+                    {
+                        WhenShown<FrmCalcEditor>(f =>
+                        {
+                            ((TextBox)Field<object>(f, "txtName")).Text = n;
+                            ((TextBox)Field<object>(f, "txtFormula")).Text = "SALES / EPS";
+                            Call(f, "btnOK_Click", null, EventArgs.Empty);
+                        });
+                        Call(frm, "OnNew");
+                    }
+                    CalcItem a = (CalcItem)VantageData.HTCalcsSymbol[name + "A"], b = (CalcItem)VantageData.HTCalcsSymbol[name + "B"];
+                    Func<CalcItem, ListViewItem> row = c => list.Items.Cast<ListViewItem>().SingleOrDefault(i => i.Tag == c);
+
+                    // Delete answered Yes removes the calc from the calcs, so the list that the next edit reloads leaves it out.
+                    row(a).Selected = true;
+                    WhenShown<Form>(m => m.DialogResult = DialogResult.Yes);
+                    Call(frm, "OnDelete");
+                    row(b).Selected = true;
+                    WhenShown<FrmCalcEditor>(f => Call(f, "btnOK_Click", null, EventArgs.Empty));
+                    Call(frm, "OnEdit");
+                    Assert.Null(row(a));
+                    Assert.False(VantageData.HTCalcs.ContainsKey(a.ItemId) || VantageData.HTCalcsSymbol.ContainsKey(name + "A"));
+
+                    // Rename may take the deleted calc's name; the calc is then found under it.
+                    row(b).Selected = true;
+                    Assert.Empty(Answer(() => Call(frm, "lvCalcs_AfterLabelEdit", null, new LabelEditEventArgs(row(b).Index, name + "A"))));
+                    Assert.Same(b, VantageData.HTCalcsSymbol[name + "A"]);
+                    Assert.False(VantageData.HTCalcsSymbol.ContainsKey(name + "B"));
+
+                    // A rename that the server refuses (the calc is gone there) is cancelled.
+                    Assert.True(VantageData.VantageDB.VantageWebSvc.CalcDelete(b.ItemId));
+                    LabelEditEventArgs e = new LabelEditEventArgs(row(b).Index, name + "C");
+                    Call(frm, "lvCalcs_AfterLabelEdit", null, e);
+                    Assert.True(e.CancelEdit);
                 }
             }
         }
