@@ -90,6 +90,7 @@ namespace DALNORIA.Vantage.AddIn
 
 		protected override void Dispose( bool disposing ) {
 			if( disposing ) {
+				XL.WSRequestCancelled -= new EventHandler(XL_WSRequestCancelled);
 				if (components != null) {
 					components.Dispose();
 				}
@@ -659,11 +660,12 @@ namespace DALNORIA.Vantage.AddIn
         {
             string[] args = e.Argument as string[];
 
-            // The worker itself is passed in so the fetch can observe cancellation. The check that
-            // follows runs only after the fetch returns, so a cancel request marks the result as
-            // cancelled rather than interrupting the call.
-            e.Result = VantageData.VantageDB.FetchReportData (bwThread, 0, args [0], args [1], args [2]);
-            if (bwThread.CancellationPending)
+            // The worker itself (the sender, not the field, which a later Run replaces) is passed
+            // in so the fetch can observe cancellation. The check that follows runs only after the
+            // fetch returns, so a cancel request marks the result as cancelled rather than
+            // interrupting the call.
+            e.Result = VantageData.VantageDB.FetchReportData ((BackgroundWorker)sender, 0, args [0], args [1], args [2]);
+            if (((BackgroundWorker)sender).CancellationPending)
             {
                 e.Cancel = true;
             }
@@ -703,9 +705,11 @@ namespace DALNORIA.Vantage.AddIn
             try
             {
 
-                // Reading e.Result when the worker threw an exception raises that exception again.
-                // The finally block still resets the buttons either way.
-                if (!e.Cancelled)
+                // Reading e.Result when the worker threw an exception raises that exception again,
+                // so the error is shown instead. The finally block still resets the buttons.
+                if (e.Error != null)
+                    MessageBox.Show(e.Error.Message, "Add Data Item", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                else if (!e.Cancelled)
                 {
                     DataSet retSet = e.Result as DataSet;
                     if (retSet != null)
@@ -847,9 +851,8 @@ namespace DALNORIA.Vantage.AddIn
                     string tempStr = "<table> {0} </table>";
                     pasteText = string.Format(tempStr, htmlResults.ToString());
 
-                    // This reads the live text box rather than the targetCell value captured when
-                    // Run was pressed.
-                    string target = this.txtTarget.Text;
+                    // The target captured when Run was pressed, not the live text box.
+                    string target = this.targetCell;
                     if (XL.SheetHasContents(RowCount, ColumnCount, target))
                         if (MessageBox.Show("Would you like to overwrite existing contents on current sheet?", "Report Builder", MessageBoxButtons.YesNo, MessageBoxIcon.Question) == DialogResult.No)
                             return;
@@ -877,6 +880,7 @@ namespace DALNORIA.Vantage.AddIn
             objFrmTickerLookup.StockSelection = true;
             objFrmTickerLookup.StockSelected += new FrmStockLookup.StockSelected_EventHandler(frmStockLookup_StockSelected);
             objFrmTickerLookup.ShowDialog();
+            objFrmTickerLookup.Dispose();
         }
 
         private string GetFrequency(int dateType)

@@ -181,6 +181,7 @@ namespace DALNORIA.Vantage.AddIn
         {
             if( disposing )
             {
+                ReportBuilder.Report.RunReportCompleted -= new EventHandler(this.Report_RunReportCompleted);
                 if (components != null) 
                 {
                     components.Dispose();
@@ -1963,6 +1964,7 @@ namespace DALNORIA.Vantage.AddIn
             frmStockLookup.StockSelection = true;
             frmStockLookup.StockSelected += new FrmStockLookup.StockSelected_EventHandler(this.frmStockLookup_StockSelected);
             frmStockLookup.ShowDialog();
+            frmStockLookup.Dispose();
         }
 
         private void btnTickerUp_Click(object sender, System.EventArgs e)
@@ -2166,8 +2168,9 @@ namespace DALNORIA.Vantage.AddIn
                 this.btnDone.Enabled = false;
                 Cursor.Current = Cursors.Default;
             }
-            catch
+            catch (Exception ex)
             {
+                MessageBox.Show(ex.Message, "Report Builder", MessageBoxButtons.OK, MessageBoxIcon.Error);
                 ResetButtons();
             }
         }
@@ -2254,8 +2257,7 @@ namespace DALNORIA.Vantage.AddIn
                 vRow = string.Format(xmlItemNode, dItem.TimeBackType, EscapeXMLChars(dItem.Name));
                 vItems = vItems + vRow;
             }
-            // GetFrequency reads this flag, so it is updated here before a later report run or
-            // save chooses between the FQ/CQ and FA/CA codes.
+            // Set from the stocks selected now, as GetFrequency sets it too.
             multipleStocks = false;
             if (this.lstSelStocks.Items.Count > 1)
             {
@@ -2552,6 +2554,7 @@ namespace DALNORIA.Vantage.AddIn
 
         private string GetFrequency()
         {
+            multipleStocks = this.lstSelStocks.Items.Count > 1;
             if (radDaily.Checked)
             {
                 return "D";
@@ -2567,8 +2570,7 @@ namespace DALNORIA.Vantage.AddIn
             else if (radQuarterly.Checked)
             {
                 // A single stock gets fiscal codes (FQ/FA) and several stocks get calendar codes
-                // (CQ/CA). multipleStocks is set only by Preview, so this reflects the stock count
-                // at the last preview.
+                // (CQ/CA), by the stocks selected now.
                 if (!multipleStocks)
                 {
                     return "FQ";
@@ -2925,13 +2927,12 @@ namespace DALNORIA.Vantage.AddIn
         private bool lstSelDataItems_GetItemRect(int iItem, int code,
             ref Rectangle lpRect)
         {
-            // Initialize a RECT structure.
-            Rectangle rc = new Rectangle();
+            // Initialize a RECT structure whose left field carries the bounds code.
+            Rectangle rc = new Rectangle(code, 0, 0, 0);
 
-            // Get a pointer to the empty RECT.
+            // Get a pointer to the RECT.
             IntPtr lParam = Marshal.AllocHGlobal(Marshal.SizeOf(rc));
-            // Passes a zeroed RECT whose left field is LVIR_LABEL... here left is 0, which the
-            // message reads as the bounds code.
+            // The message reads the RECT's left field as the bounds code.
             Marshal.StructureToPtr(rc, lParam, true);
 
             Win32.Win32API.SendMessage(this.lstSelDataItems.Handle,
@@ -3005,9 +3006,9 @@ namespace DALNORIA.Vantage.AddIn
                 string description = frm.Description;
                 if (description == null || description == "")
                     description = frm.sName;
-                // A new unsaved definition with id 0; if the name already exists and the user
-                // overwrites, it is replaced by the stored report.
-                report = new ReportList(0, frm.sName, description, "0", false, false, "1");
+                // A new name takes a new unsaved definition with id 0; an existing name that the
+                // user overwrites takes the stored report, and one the user declines keeps the
+                // report loaded now.
 
                 #region Validations
                 if (VantageData.HTReports.ContainsKey(frm.sName))// If item with this name already exists
@@ -3032,6 +3033,7 @@ namespace DALNORIA.Vantage.AddIn
                 }
                 else
                 {
+                    report = new ReportList(0, frm.sName, description, "0", false, false, "1");
                     if (!Save(frm.sName, description, out xmlRetVal))
                     {
                         MessageBox.Show(xmlRetVal, "Report Builder Save Error", MessageBoxButtons.OK, MessageBoxIcon.Error);

@@ -2,9 +2,9 @@
  * Shows the saved reports from the cached table in VantageData.HTReports as a sortable two-column
  * list, and routes toolbar clicks to run, new, edit, rename and delete actions. Selecting a row
  * stores its ReportList in selReport, which every action reads once IsReportSelected confirms one
- * exists. Edit fetches the report's data from the web service and passes it to a single builder
- * window that is reused, and that window's NewReport event reloads the list. Rename and delete
- * call the web service first, and update the cache and list only when it returns true.
+ * exists. Edit fetches the report's data from the web service and passes it to a builder window,
+ * reused while it holds that report, and that window's NewReport event reloads the list. Rename
+ * and delete call the web service first, and update the cache and list only when it returns true.
  */
 using System;
 using System.Data;
@@ -33,8 +33,8 @@ namespace DALNORIA.Vantage.AddIn
 		/// </summary>
 		private ListViewItemComparer lstItemsComparer;
 		/// <summary>
-		/// At most one builder window is kept; a new one is made only when this is null or
-		/// disposed.
+		/// The last builder window opened; a new one is made when this is null or disposed, or
+		/// when Edit asks for another report than it holds.
 		/// </summary>
 		private FrmReportBuilder frmReportBuilder;
 		#endregion
@@ -138,9 +138,9 @@ namespace DALNORIA.Vantage.AddIn
 
 		private void ShowReportBuilder(DataSet reportData, ReportList reportList)
 		{
-			// Data, report and title are set only when a new builder is created; if one is already
-			// open, it is only focused and keeps its current report.
-			if (frmReportBuilder == null || frmReportBuilder.IsDisposed)
+			// Data, report and title are set only when a new builder is created; one already open
+			// on this report is only focused, and one on another report is left open beside it.
+			if (frmReportBuilder == null || frmReportBuilder.IsDisposed || frmReportBuilder.Report != reportList)
 			{
 				frmReportBuilder = new FrmReportBuilder();
 				frmReportBuilder.ReportData = reportData;
@@ -405,6 +405,7 @@ namespace DALNORIA.Vantage.AddIn
 			// both cases.
 			if( disposing )
 			{
+				ReportBuilder.Report.RunReportCompleted -= new EventHandler(Report_RunReportCompleted);
 				if(components != null)
 				{
 					components.Dispose();

@@ -357,7 +357,7 @@ namespace DALNORIA.Vantage.AddIn
 			// The header control gets its own image list, so the arrows show in the headers rather
 			// than in the list rows.
 			phc = DALNORIA.Vantage.Win32.Win32API.SendMessage(this.lstResult.Handle, LVM_GETHEADER, 0, 0);
-			DALNORIA.Vantage.Win32.Win32API.SendMessage(phc, HDM_SETIMAGELIST, 0, (uint)(int) this.imgSort.Handle);
+			DALNORIA.Vantage.Win32.Win32API.SendMessage(phc, (int)HDM_SETIMAGELIST, IntPtr.Zero, this.imgSort.Handle);
 
 			for (int colIndex=0;colIndex<this.lstResult.Columns.Count;colIndex++ )
 			{

@@ -148,19 +148,24 @@ namespace DALNORIA.Vantage.AddIn
 
 						XL.Application.DisplayAlerts = false;
 						XL.Application.AskToUpdateLinks = false;
-						if (fileName != "")
+						try
 						{
+							if (fileName != "")
+							{
 
-							Workbook myLoadedNewWorkbook=null;
-							string templatePath = XL.TemplatesPath + "\\" + fileName;
-							// Workbooks.Add with a file name creates a new workbook based on that
-							// template rather than opening the template file itself.
-							myLoadedNewWorkbook =XL.Application.Workbooks.Add(templatePath);
+								Workbook myLoadedNewWorkbook=null;
+								string templatePath = XL.TemplatesPath + "\\" + fileName;
+								// Workbooks.Add with a file name creates a new workbook based on that
+								// template rather than opening the template file itself.
+								myLoadedNewWorkbook =XL.Application.Workbooks.Add(templatePath);
+							}
 						}
-
-						//reset properties back to original
-						XL.Application.AskToUpdateLinks = askUpdate;
-						XL.Application.DisplayAlerts = displayAlerts;
+						finally
+						{
+							//reset properties back to original, also when the add throws
+							XL.Application.AskToUpdateLinks = askUpdate;
+							XL.Application.DisplayAlerts = displayAlerts;
+						}
 						// Focus moves away from this tool window to the spreadsheet application
 						// after a template is opened.
 						XL.SetFocus();
@@ -182,8 +187,8 @@ namespace DALNORIA.Vantage.AddIn
 		#region Events
 		/// <summary>
 		/// Clears the tree and adds one node per *.xlt file, in the order GetFiles returns them. An
-		/// empty TemplatesPath shows an error, and any exception is swallowed, which leaves the
-		/// list as it was.
+		/// empty TemplatesPath shows an error, and any exception is shown in a message box, which
+		/// leaves the list as it was.
 		/// </summary>
 		private void FrmTemplateList_Load(object sender, System.EventArgs e)
 		{
@@ -207,9 +212,9 @@ namespace DALNORIA.Vantage.AddIn
 
 					foreach(FileInfo dirinfo in templates)
 					{
-						// The node text drops a lower- or upper-case ".xlt" extension, while the
-						// Tag keeps the full file name that OpenTemplate needs.
-						templateName = dirinfo.Name.Replace(".xlt", "").Replace(".XLT", "");
+						// The node text drops the file's extension, whatever its case or length,
+						// while the Tag keeps the full file name that OpenTemplate needs.
+						templateName = Path.GetFileNameWithoutExtension(dirinfo.Name);
 						tn = new TreeNode(templateName);
 						tn.Tag = dirinfo.Name;
 						rootNodeCollection.Add(tn);
@@ -221,9 +226,9 @@ namespace DALNORIA.Vantage.AddIn
 					MessageBox.Show("Unable to find the Templates", "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
 				}
 			}
-			catch
+			catch(Exception exp)
 			{
-				// do nothing
+				MessageBox.Show("Unable to find the Templates" + Environment.NewLine + exp.Message, "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
 			}
 		}
 

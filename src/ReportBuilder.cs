@@ -127,9 +127,11 @@ namespace DALNORIA.Vantage.AddIn
 			XL.WSRequestCancelled -= new EventHandler(XL_WSRequestCancelled);
 			try
 			{				
-				// Reading e.Result on a cancelled run throws, so it is only read when not
-				// cancelled.
-				if (!e.Cancelled)
+				// Reading e.Result on a cancelled or failed run throws, so a failure is shown and
+				// the result is only read when the run neither failed nor was cancelled.
+				if (e.Error != null)
+					MessageBox.Show(e.Error.Message, "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
+				else if (!e.Cancelled)
 				{				
 					DataSet ds = e.Result as DataSet;
 					if (ds != null)

@@ -105,7 +105,7 @@ namespace Vantage.Tests
                 // New, then Save As from the builder: the new report appears in the open list.
                 Call(list, "OnNew");
                 FrmReportBuilder builder = Field<FrmReportBuilder>(list, "frmReportBuilder");
-                Field<TextBox>(builder, "txtSymbol").Text = "HLWK, BRMI";
+                Field<TextBox>(builder, "txtSymbol").Text = "HLWK";
                 Call(builder, "btnAddStock_Click");
                 Field<TextBox>(builder, "txtDataItem").Text = "QSALES, EPS";
                 Call(builder, "btnAddDataItem_Click");
@@ -114,6 +114,20 @@ namespace Vantage.Tests
                 Assert.True((bool)Call(builder, "Save", args), (string)args[2]);
                 Assert.Contains(reports.Items.Cast<ListViewItem>(), i => i.Text == name);
                 ReportList saved = (ReportList)VantageData.HTReports[name];
+
+                // A stock added, then Save As to a name in use declined: Save stores the same report, now with calendar quarters.
+                Field<TextBox>(builder, "txtSymbol").Text = "BRMI";
+                Call(builder, "btnAddStock_Click");
+                WhenShown<FrmScreenSaveAs>(f => { f.sName = name; f.DialogResult = DialogResult.OK; WhenShown<Form>(m => m.DialogResult = DialogResult.No); });
+                Call(builder, "btnSaveAs_Click", null, EventArgs.Empty);
+                Assert.Equal(new[] { name + " has been Saved" }, Answer(() => Call(builder, "btnSave_Click", null, EventArgs.Empty)));
+                Assert.Equal("CQ", VantageData.VantageDB.VantageWebSvc.GetReportData(saved.ItemId).Tables[0].Rows[0][0]);
+
+                // Edit of another report while this builder is open opens that report.
+                reports.Items.Cast<ListViewItem>().Single(i => i.Text == "Quarterly Results").Selected = true;
+                Call(list, "OnEdit");
+                Assert.Equal("Quarterly Results", Field<FrmReportBuilder>(list, "frmReportBuilder").Report.Name);
+                Field<FrmReportBuilder>(list, "frmReportBuilder").Dispose();
 
                 // Edit: a new builder filled from the server's copy.
                 builder.Dispose();

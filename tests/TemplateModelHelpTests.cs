@@ -36,6 +36,20 @@ namespace Vantage.Tests
                 tree.SelectedNode = tree.Nodes[0];
                 Field<Button>(form, "btnOpen").PerformClick();
                 Assert.Equal(books + 1, host.App.Workbooks.Count);
+
+                // A template removed since the list was filled gives the error, and the host's alerts are on again.
+                string income = Path.Combine(AddInHost.Folder, "Templates", "Income.xlt");
+                File.Delete(income);
+                try
+                {
+                    tree.SelectedNode = tree.Nodes.Cast<TreeNode>().Single(n => n.Text == "Income");
+                    Assert.StartsWith("Error while opening the Template", MessageBoxes.Answer(() => Field<Button>(form, "btnOpen").PerformClick()).Single());
+                    Assert.True(host.App.DisplayAlerts && host.App.AskToUpdateLinks);
+                }
+                finally
+                {
+                    File.WriteAllText(income, "");
+                }
                 form.Close();
             }
         }
