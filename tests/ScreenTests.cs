@@ -235,6 +235,17 @@ namespace Vantage.Tests
             }
         }
 
+        /// <summary>The next calc editor gets the name and the formula SALES / EPS, then OK, which saves it.</summary>
+        static void AnswerCalcEditor(string name)
+        {
+            WhenShown<FrmCalcEditor>(f =>
+            {
+                ((TextBox)Field<object>(f, "txtName")).Text = name;
+                ((TextBox)Field<object>(f, "txtFormula")).Text = "SALES / EPS";
+                Call(f, "btnOK_Click", null, EventArgs.Empty);
+            });
+        }
+
         [Fact]
         public void CalcsTabSavesRenamesAndDeletesACalcOnTheServer()
         {
@@ -250,12 +261,7 @@ namespace Vantage.Tests
                     TreeView calcs = (TreeView)Field<object>(items, "tvCalcs");
 
                     // New: the editor's OK saves the calc; it joins the calcs, the tree and the next data list.
-                    WhenShown<FrmCalcEditor>(f =>
-                    {
-                        ((TextBox)Field<object>(f, "txtName")).Text = name;
-                        ((TextBox)Field<object>(f, "txtFormula")).Text = "SALES / EPS";
-                        Call(f, "btnOK_Click", null, EventArgs.Empty);
-                    });
+                    AnswerCalcEditor(name);
                     Call(items, "OnNew");
                     CalcItem calc = (CalcItem)VantageData.HTCalcsSymbol[name];
                     Assert.True(calc.ItemId > 0);
@@ -313,12 +319,7 @@ namespace Vantage.Tests
                     ListView list = (ListView)Field<object>(frm, "lvCalcs");
                     foreach (string n in new[] { name + "A", name + "B" })
                     {
-                        WhenShown<FrmCalcEditor>(f =>
-                        {
-                            ((TextBox)Field<object>(f, "txtName")).Text = n;
-                            ((TextBox)Field<object>(f, "txtFormula")).Text = "SALES / EPS";
-                            Call(f, "btnOK_Click", null, EventArgs.Empty);
-                        });
+                        AnswerCalcEditor(n);
                         Call(frm, "OnNew");
                     }
                     CalcItem a = (CalcItem)VantageData.HTCalcsSymbol[name + "A"], b = (CalcItem)VantageData.HTCalcsSymbol[name + "B"];
