@@ -3380,7 +3380,7 @@ namespace DALNORIA.Vantage.AddIn
                     {
                         screen.ItemId = screenId;
                         VantageData.HTScreens.Add(screen.Name, screen);
-                        l(this); // tell calling form to refresh its list
+                        newScreenHandler(this); // tell calling form to refresh its list
                     }
                 }
                 else
@@ -3403,15 +3403,15 @@ namespace DALNORIA.Vantage.AddIn
 
 		public delegate void NewScreen_EventHandler(object sender);
 		
-		private NewScreen_EventHandler l;
+		private NewScreen_EventHandler newScreenHandler;
 		
 		public event NewScreen_EventHandler NewScreen 
 		{
 			// Subscribe and unsubscribe are serialised by the Synchronized method attribute.
 			[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
-			add { l += value; }
+			add { newScreenHandler += value; }
 			[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
-			remove { l -= value; }
+			remove { newScreenHandler -= value; }
 		}
 		
 
