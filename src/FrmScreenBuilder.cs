@@ -3689,7 +3689,7 @@ namespace DALNORIA.Vantage.AddIn
 		private void btnAddItem_Click()
 		{	
 			string str;
-			string type = "";
+			string description = "";
 			bool bValid = true;
 			CustomItem ddItem = new CustomItem();
 
@@ -3704,13 +3704,13 @@ namespace DALNORIA.Vantage.AddIn
 					if(ddItem is DataDictItem)
 					{
 						DataDictItem tmpItem = ddItem as DataDictItem;
-						type = tmpItem.DisplayDescription;
+						description = tmpItem.DisplayDescription;
 					}
 					else
-						type = ddItem.Description;
+						description = ddItem.Description;
 
 					ListViewItem livi = new ListViewItem(str);
-					livi.SubItems.Add(type);
+					livi.SubItems.Add(description);
 					bool bAlreadyIn = false;
 
 
