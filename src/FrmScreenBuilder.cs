@@ -3487,8 +3487,7 @@ namespace DALNORIA.Vantage.AddIn
 				if(orderedItems.Count < 1) return;
 				for(int i=orderedItems.Count - 1; i>=0 ; i--)
 				{
-					object obj = orderedItems[i];
-					ListViewItem item = (ListViewItem)obj;
+					ListViewItem item = orderedItems[i];
 
 					target = item.Index + 1;
 					if(	target < first)
@@ -3714,10 +3713,8 @@ namespace DALNORIA.Vantage.AddIn
 					bool bAlreadyIn = false;
 
 
-					foreach(object o in lstRepItems.Items)
+					foreach(ListViewItem tmp in lstRepItems.Items)
 					{
-						ListViewItem tmp = (ListViewItem)o;
-
 						if(tmp.Text.CompareTo(str) == 0)
 						{
 							bAlreadyIn = true;
@@ -3735,10 +3732,9 @@ namespace DALNORIA.Vantage.AddIn
 						if(formLoaded)
 						{
 							// unselect all
-							foreach(object tmp in lstRepItems.SelectedItems)
+							foreach(ListViewItem lvi in lstRepItems.SelectedItems)
 							{
-								ListViewItem o = (ListViewItem)tmp;
-								o.Selected = false;
+								lvi.Selected = false;
 							}
 							
 							lstRepItems.Items[lstRepItems.Items.Count - 1].Selected = true;
