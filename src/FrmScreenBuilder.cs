@@ -3210,9 +3210,7 @@ namespace DALNORIA.Vantage.AddIn
 					{
 						CalcItem ccItem = new CalcItem();
 						ccItem = VantageData.HTCalcsSymbol[lvitem.Text] as CalcItem;			
-						int itemID = ccItem.ItemId;
-						string where = ConstructCompleteCalc(ccItem);
-						select = string.Format("{0} {1} ", select, where);
+						select = string.Format("{0} {1} ", select, ConstructCompleteCalc(ccItem));
 						str = string.Format("seq = \"{0}\" isymbol = \"{1}\"", seqNum, lvitem.Text);
 					}
 					else
