@@ -14,7 +14,7 @@ namespace DALNORIA.Vantage.AddIn
 	public class FrmScreenBuilder : System.Windows.Forms.Form
 	{
 		/// <summary>
-		/// Not referenced in the code shown here.
+		/// Not referenced.
 		/// </summary>
 		private const string stateScreenRun = "Screen Run";
 
