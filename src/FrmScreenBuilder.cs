@@ -14,7 +14,7 @@ namespace DALNORIA.Vantage.AddIn
 	public class FrmScreenBuilder : System.Windows.Forms.Form
 	{
 		/// <summary>
-		/// Not referenced in the code shown here.
+		/// Not referenced.
 		/// </summary>
 		private const string stateScreenRun = "Screen Run";
 
@@ -3210,9 +3210,7 @@ namespace DALNORIA.Vantage.AddIn
 					{
 						CalcItem ccItem = new CalcItem();
 						ccItem = VantageData.HTCalcsSymbol[lvitem.Text] as CalcItem;			
-						int itemID = ccItem.ItemId;
-						string where = ConstructCompleteCalc(ccItem);
-						select = string.Format("{0} {1} ", select, where);
+						select = string.Format("{0} {1} ", select, ConstructCompleteCalc(ccItem));
 						str = string.Format("seq = \"{0}\" isymbol = \"{1}\"", seqNum, lvitem.Text);
 					}
 					else
@@ -3380,7 +3378,7 @@ namespace DALNORIA.Vantage.AddIn
                     {
                         screen.ItemId = screenId;
                         VantageData.HTScreens.Add(screen.Name, screen);
-                        l(this); // tell calling form to refresh its list
+                        newScreenHandler(this); // tell calling form to refresh its list
                     }
                 }
                 else
@@ -3403,15 +3401,15 @@ namespace DALNORIA.Vantage.AddIn
 
 		public delegate void NewScreen_EventHandler(object sender);
 		
-		private NewScreen_EventHandler l;
+		private NewScreen_EventHandler newScreenHandler;
 		
 		public event NewScreen_EventHandler NewScreen 
 		{
 			// Subscribe and unsubscribe are serialised by the Synchronized method attribute.
 			[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
-			add { l += value; }
+			add { newScreenHandler += value; }
 			[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
-			remove { l -= value; }
+			remove { newScreenHandler -= value; }
 		}
 		
 
@@ -3487,8 +3485,7 @@ namespace DALNORIA.Vantage.AddIn
 				if(orderedItems.Count < 1) return;
 				for(int i=orderedItems.Count - 1; i>=0 ; i--)
 				{
-					object obj = orderedItems[i];
-					ListViewItem item = (ListViewItem)obj;
+					ListViewItem item = orderedItems[i];
 
 					target = item.Index + 1;
 					if(	target < first)
@@ -3689,7 +3686,7 @@ namespace DALNORIA.Vantage.AddIn
 		private void btnAddItem_Click()
 		{	
 			string str;
-			string type = "";
+			string description = "";
 			bool bValid = true;
 			CustomItem ddItem = new CustomItem();
 
@@ -3704,20 +3701,18 @@ namespace DALNORIA.Vantage.AddIn
 					if(ddItem is DataDictItem)
 					{
 						DataDictItem tmpItem = ddItem as DataDictItem;
-						type = tmpItem.DisplayDescription;
+						description = tmpItem.DisplayDescription;
 					}
 					else
-						type = ddItem.Description;
+						description = ddItem.Description;
 
 					ListViewItem livi = new ListViewItem(str);
-					livi.SubItems.Add(type);
+					livi.SubItems.Add(description);
 					bool bAlreadyIn = false;
 
 
-					foreach(object o in lstRepItems.Items)
+					foreach(ListViewItem tmp in lstRepItems.Items)
 					{
-						ListViewItem tmp = (ListViewItem)o;
-
 						if(tmp.Text.CompareTo(str) == 0)
 						{
 							bAlreadyIn = true;
@@ -3735,10 +3730,9 @@ namespace DALNORIA.Vantage.AddIn
 						if(formLoaded)
 						{
 							// unselect all
-							foreach(object tmp in lstRepItems.SelectedItems)
+							foreach(ListViewItem lvi in lstRepItems.SelectedItems)
 							{
-								ListViewItem o = (ListViewItem)tmp;
-								o.Selected = false;
+								lvi.Selected = false;
 							}
 							
 							lstRepItems.Items[lstRepItems.Items.Count - 1].Selected = true;
