@@ -311,7 +311,7 @@ namespace DALNORIA.Vantage.AddIn
                 frmScreenBuilder.NewScreen += new FrmScreenBuilder.NewScreen_EventHandler(this.frmScreenBuilder_NewScreen);
                 // The builder's window is parented to the Excel window so it stays with the
                 // workbook.
-                XL.SetParent((IntPtr)frmScreenBuilder.Handle);
+                XL.SetParent(frmScreenBuilder.Handle);
             }
             if (frmScreenBuilder.CanFocus)
                 frmScreenBuilder.Focus();
@@ -331,7 +331,7 @@ namespace DALNORIA.Vantage.AddIn
                 frmScreenBuilder.Screen = screenList;
                 frmScreenBuilder.Text = string.Format("{0} -- {1}", frmScreenBuilder.Text, screenList.Name);
                 frmScreenBuilder.NewScreen += new FrmScreenBuilder.NewScreen_EventHandler(this.frmScreenBuilder_NewScreen);
-                XL.SetParent((IntPtr)frmScreenBuilder.Handle);
+                XL.SetParent(frmScreenBuilder.Handle);
             }
             if (frmScreenBuilder.CanFocus)
                 frmScreenBuilder.Focus();
