@@ -1592,7 +1592,6 @@ namespace DALNORIA.Vantage.AddIn
             dt = reportData.Tables[1];
             int cnt = dt.Rows.Count;
             int val;
-            string vstr;
             for (int i = 0; i < cnt; i++)
             {
                 val = int.Parse(dt.Rows[i].ItemArray[0].ToString());
@@ -1600,8 +1599,7 @@ namespace DALNORIA.Vantage.AddIn
                 if (VantageData.HTStocks.ContainsKey(val))
                 {
                     StockItem stItem = (StockItem)VantageData.HTStocks[val];
-                    vstr = stItem.Symbol;
-                    this.txtSymbol.Text = vstr;
+                    this.txtSymbol.Text = stItem.Symbol;
                     // Each stock goes through the normal add path one symbol at a time, so
                     // duplicate and validity checks still apply.
                     this.btnAddStock_Click();
@@ -1616,10 +1614,8 @@ namespace DALNORIA.Vantage.AddIn
                 val = int.Parse(dt.Rows[i].ItemArray[0].ToString());
                 if (VantageData.HTItems.ContainsKey(val))
                 {
-                    string sym;
                     DataDictItem dItem = (DataDictItem)VantageData.HTItems[val];
-                    sym = dItem.Symbol;
-                    this.txtDataItem.Text = sym;
+                    this.txtDataItem.Text = dItem.Symbol;
                     this.btnAddDataItem_Click();
                 }
             }
@@ -1918,8 +1914,7 @@ namespace DALNORIA.Vantage.AddIn
         {
             get
             {
-                System.Windows.Forms.CreateParams cp = base.CreateParams;
-                return cp;
+                return base.CreateParams;
             }
         }
 
@@ -2069,14 +2064,12 @@ namespace DALNORIA.Vantage.AddIn
                 string frequency = GetFrequency() + ";";
                 bool absolute = false;
                 bool relative = false;
-                ListViewItem lvItem;
                 StockItem stkItem;
                 DataDictItem dItem;
                 string errMsg = "";
                 foreach (ListViewItem lv in this.lstSelStocks.Items)
                 {
-                    lvItem = (ListViewItem)lv;
-                    stkItem = (StockItem)lvItem.Tag;
+                    stkItem = (StockItem)lv.Tag;
                     lstStocks = lstStocks + stkItem.Symbol + ";";
                 }
                 if (lstStocks == "")
@@ -2085,8 +2078,7 @@ namespace DALNORIA.Vantage.AddIn
                 }
                 foreach (ListViewItem lv in this.lstSelDataItems.Items)
                 {
-                    lvItem = (ListViewItem)lv;
-                    dItem = (DataDictItem)lvItem.Tag;
+                    dItem = (DataDictItem)lv.Tag;
                     if (dItem.TimeBackType == 0)
                         relative = true;
                     // Any item that is not type 0 turns on the "-" marker; both markers may be
@@ -2218,12 +2210,10 @@ namespace DALNORIA.Vantage.AddIn
             string vXML = "";
             string vStocks = "";
             string vRow = "";
-            ListViewItem lvItem;
             StockItem stkItem;
             foreach (ListViewItem lv in this.lstSelStocks.Items)
             {
-                lvItem = (ListViewItem)lv;
-                stkItem = (StockItem)lvItem.Tag;
+                stkItem = (StockItem)lv.Tag;
                 vRow = string.Format(xmlStockNode, EscapeXMLChars(stkItem.Symbol));
                 vStocks = vStocks + vRow;
             }
@@ -2235,8 +2225,7 @@ namespace DALNORIA.Vantage.AddIn
             DataDictItem dItem;
             foreach (ListViewItem lv in this.lstSelDataItems.Items)
             {
-                lvItem = (ListViewItem)lv;
-                dItem = (DataDictItem)lvItem.Tag;
+                dItem = (DataDictItem)lv.Tag;
                 // The preview's TimeBackType mapping (0 absolute, 1 and 3 relative) is the reverse
                 // of CreateReport, where 0 sets the relative flag; the two need to be kept in step
                 // when either changes.
