@@ -134,9 +134,9 @@ namespace DALNORIA.Vantage.AddIn
         {
             // Handler add and remove are serialized on this instance.
             [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
-            add { h += value; }
+            add { newReport += value; }
             [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
-            remove { h -= value; }
+            remove { newReport -= value; }
         }
 
         public ReportList Report
@@ -3053,7 +3053,7 @@ namespace DALNORIA.Vantage.AddIn
             }
         }
 
-        private bool Save(string Name, string description, out string errMsg)
+        private bool Save(string name, string description, out string errMsg)
         {
             errMsg = "";
             Cursor cur = this.Cursor;
@@ -3064,7 +3064,7 @@ namespace DALNORIA.Vantage.AddIn
                 // items; on first use it also applies the default settings.
                 SetLayoutTab();
                 errMsg = "";
-                string xmlDoc = GetSaveXml(report.ItemId, Name);
+                string xmlDoc = GetSaveXml(report.ItemId, name);
                 // Builders report failure with a "###" prefix instead of throwing; the text after
                 // it is the message shown to the user.
                 if (xmlDoc.StartsWith("###"))
@@ -3083,7 +3083,7 @@ namespace DALNORIA.Vantage.AddIn
                         report.ItemId = repID;
                         VantageData.HTReports.Add(report.Name, report);
                         // Raises NewReport directly; this throws if no handler is attached.
-                        h(this);
+                        newReport(this);
                     }
                 }
             }
@@ -3260,7 +3260,7 @@ namespace DALNORIA.Vantage.AddIn
         #region New Report
         public delegate void NewReport_EventHandler(object sender);
 
-        NewReport_EventHandler h;
+        NewReport_EventHandler newReport;
 
         #endregion New Report
 
