@@ -2952,8 +2952,8 @@ namespace DALNORIA.Vantage.AddIn
         /// <summary>
         /// ListView messages are offsets from LVM_FIRST (0x1000).
         /// </summary>
-        private const int LVM_GETSTRINGWIDTH = 0x1000 + 87;
-        private const int LVM_GETITEMRECT = 0x1000 + 14;
+        private const int LVM_GETSTRINGWIDTH = Win32API.LVM_FIRST + 87;
+        private const int LVM_GETITEMRECT = Win32API.LVM_FIRST + 14;
         private const int LVIR_LABEL = 2;
         #endregion
         #region Opening and Closing the Form
