@@ -2478,9 +2478,8 @@ namespace DALNORIA.Vantage.AddIn
                 else
                 {
                     // Rounds the month up to the last month of its calendar quarter. Example: May
-                    // gives 5 % 3 = 2, so 5 + 3 - 2 = 7 would overshoot, while February gives 2 +
-                    // 3 - 2 = 3 (March). Day 1 is used so later AddMonths(-3) steps never hit a
-                    // short month.
+                    // gives 5 % 3 = 2, so 5 + 3 - 2 = 6 (June), and February gives 2 + 3 - 2 = 3
+                    // (March). Day 1 is used so later AddMonths(-3) steps never hit a short month.
                     endDate = new DateTime(endDate.Year, endDate.Month + 3 - mon, 1);
                 }
                 if (relative)
@@ -3078,7 +3077,7 @@ namespace DALNORIA.Vantage.AddIn
                     UpdateReport();
                     // An ItemId of 0 marks a report not yet stored; it takes the id returned by
                     // the service, is registered by name and subscribers to NewReport are told.
-                    if (report.ItemId == 0) //report id = 0; screen was a draft
+                    if (report.ItemId == 0) //report id = 0; report was a draft
                     {
                         report.ItemId = repID;
                         VantageData.HTReports.Add(report.Name, report);
