@@ -28,8 +28,8 @@ namespace DALNORIA.Vantage.AddIn
             this.reportType = "";
         }
 
-        public ReportList(int pCalcID, string pName, string pDesc, string pCalcType, bool fOldest, bool fDownRows, string pReportType)
-            : base(pCalcID, pName, pDesc, pCalcType)
+        public ReportList(int pReportID, string pName, string pDesc, string pItemType, bool fOldest, bool fDownRows, string pReportType)
+            : base(pReportID, pName, pDesc, pItemType)
         {
             this.bOldest = fOldest;
             this.bDownRows = fDownRows;

@@ -21,8 +21,8 @@ namespace DALNORIA.Vantage.AddIn
             this.itemType = "";
         }
 
-        public ScreenList(int pCalcID, string pName, string pDesc, string pCalcType)
-            : base(pCalcID, pName, pDesc, pCalcType)
+        public ScreenList(int pScreenID, string pName, string pDesc, string pItemType)
+            : base(pScreenID, pName, pDesc, pItemType)
         {
         }
 
