@@ -134,9 +134,9 @@ namespace DALNORIA.Vantage.AddIn
         {
             // Handler add and remove are serialized on this instance.
             [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
-            add { h += value; }
+            add { newReport += value; }
             [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
-            remove { h -= value; }
+            remove { newReport -= value; }
         }
 
         public ReportList Report
@@ -1592,7 +1592,6 @@ namespace DALNORIA.Vantage.AddIn
             dt = reportData.Tables[1];
             int cnt = dt.Rows.Count;
             int val;
-            string vstr;
             for (int i = 0; i < cnt; i++)
             {
                 val = int.Parse(dt.Rows[i].ItemArray[0].ToString());
@@ -1600,8 +1599,7 @@ namespace DALNORIA.Vantage.AddIn
                 if (VantageData.HTStocks.ContainsKey(val))
                 {
                     StockItem stItem = (StockItem)VantageData.HTStocks[val];
-                    vstr = stItem.Symbol;
-                    this.txtSymbol.Text = vstr;
+                    this.txtSymbol.Text = stItem.Symbol;
                     // Each stock goes through the normal add path one symbol at a time, so
                     // duplicate and validity checks still apply.
                     this.btnAddStock_Click();
@@ -1616,10 +1614,8 @@ namespace DALNORIA.Vantage.AddIn
                 val = int.Parse(dt.Rows[i].ItemArray[0].ToString());
                 if (VantageData.HTItems.ContainsKey(val))
                 {
-                    string sym;
                     DataDictItem dItem = (DataDictItem)VantageData.HTItems[val];
-                    sym = dItem.Symbol;
-                    this.txtDataItem.Text = sym;
+                    this.txtDataItem.Text = dItem.Symbol;
                     this.btnAddDataItem_Click();
                 }
             }
@@ -1918,8 +1914,7 @@ namespace DALNORIA.Vantage.AddIn
         {
             get
             {
-                System.Windows.Forms.CreateParams cp = base.CreateParams;
-                return cp;
+                return base.CreateParams;
             }
         }
 
@@ -2069,14 +2064,12 @@ namespace DALNORIA.Vantage.AddIn
                 string frequency = GetFrequency() + ";";
                 bool absolute = false;
                 bool relative = false;
-                ListViewItem lvItem;
                 StockItem stkItem;
                 DataDictItem dItem;
                 string errMsg = "";
                 foreach (ListViewItem lv in this.lstSelStocks.Items)
                 {
-                    lvItem = (ListViewItem)lv;
-                    stkItem = (StockItem)lvItem.Tag;
+                    stkItem = (StockItem)lv.Tag;
                     lstStocks = lstStocks + stkItem.Symbol + ";";
                 }
                 if (lstStocks == "")
@@ -2085,8 +2078,7 @@ namespace DALNORIA.Vantage.AddIn
                 }
                 foreach (ListViewItem lv in this.lstSelDataItems.Items)
                 {
-                    lvItem = (ListViewItem)lv;
-                    dItem = (DataDictItem)lvItem.Tag;
+                    dItem = (DataDictItem)lv.Tag;
                     if (dItem.TimeBackType == 0)
                         relative = true;
                     // Any item that is not type 0 turns on the "-" marker; both markers may be
@@ -2218,12 +2210,10 @@ namespace DALNORIA.Vantage.AddIn
             string vXML = "";
             string vStocks = "";
             string vRow = "";
-            ListViewItem lvItem;
             StockItem stkItem;
             foreach (ListViewItem lv in this.lstSelStocks.Items)
             {
-                lvItem = (ListViewItem)lv;
-                stkItem = (StockItem)lvItem.Tag;
+                stkItem = (StockItem)lv.Tag;
                 vRow = string.Format(xmlStockNode, EscapeXMLChars(stkItem.Symbol));
                 vStocks = vStocks + vRow;
             }
@@ -2235,8 +2225,7 @@ namespace DALNORIA.Vantage.AddIn
             DataDictItem dItem;
             foreach (ListViewItem lv in this.lstSelDataItems.Items)
             {
-                lvItem = (ListViewItem)lv;
-                dItem = (DataDictItem)lvItem.Tag;
+                dItem = (DataDictItem)lv.Tag;
                 // The preview's TimeBackType mapping (0 absolute, 1 and 3 relative) is the reverse
                 // of CreateReport, where 0 sets the relative flag; the two need to be kept in step
                 // when either changes.
@@ -2489,9 +2478,8 @@ namespace DALNORIA.Vantage.AddIn
                 else
                 {
                     // Rounds the month up to the last month of its calendar quarter. Example: May
-                    // gives 5 % 3 = 2, so 5 + 3 - 2 = 7 would overshoot, while February gives 2 +
-                    // 3 - 2 = 3 (March). Day 1 is used so later AddMonths(-3) steps never hit a
-                    // short month.
+                    // gives 5 % 3 = 2, so 5 + 3 - 2 = 6 (June), and February gives 2 + 3 - 2 = 3
+                    // (March). Day 1 is used so later AddMonths(-3) steps never hit a short month.
                     endDate = new DateTime(endDate.Year, endDate.Month + 3 - mon, 1);
                 }
                 if (relative)
@@ -2963,8 +2951,8 @@ namespace DALNORIA.Vantage.AddIn
         /// <summary>
         /// ListView messages are offsets from LVM_FIRST (0x1000).
         /// </summary>
-        private const int LVM_GETSTRINGWIDTH = 0x1000 + 87;
-        private const int LVM_GETITEMRECT = 0x1000 + 14;
+        private const int LVM_GETSTRINGWIDTH = Win32API.LVM_FIRST + 87;
+        private const int LVM_GETITEMRECT = Win32API.LVM_FIRST + 14;
         private const int LVIR_LABEL = 2;
         #endregion
         #region Opening and Closing the Form
@@ -3064,7 +3052,7 @@ namespace DALNORIA.Vantage.AddIn
             }
         }
 
-        private bool Save(string Name, string description, out string errMsg)
+        private bool Save(string name, string description, out string errMsg)
         {
             errMsg = "";
             Cursor cur = this.Cursor;
@@ -3075,7 +3063,7 @@ namespace DALNORIA.Vantage.AddIn
                 // items; on first use it also applies the default settings.
                 SetLayoutTab();
                 errMsg = "";
-                string xmlDoc = GetSaveXml(report.ItemId, Name);
+                string xmlDoc = GetSaveXml(report.ItemId, name);
                 // Builders report failure with a "###" prefix instead of throwing; the text after
                 // it is the message shown to the user.
                 if (xmlDoc.StartsWith("###"))
@@ -3089,12 +3077,12 @@ namespace DALNORIA.Vantage.AddIn
                     UpdateReport();
                     // An ItemId of 0 marks a report not yet stored; it takes the id returned by
                     // the service, is registered by name and subscribers to NewReport are told.
-                    if (report.ItemId == 0) //report id = 0; screen was a draft
+                    if (report.ItemId == 0) //report id = 0; report was a draft
                     {
                         report.ItemId = repID;
                         VantageData.HTReports.Add(report.Name, report);
                         // Raises NewReport directly; this throws if no handler is attached.
-                        h(this);
+                        newReport(this);
                     }
                 }
             }
@@ -3271,7 +3259,7 @@ namespace DALNORIA.Vantage.AddIn
         #region New Report
         public delegate void NewReport_EventHandler(object sender);
 
-        NewReport_EventHandler h;
+        NewReport_EventHandler newReport;
 
         #endregion New Report
 
