@@ -295,9 +295,9 @@ namespace DALNORIA.Vantage.AddIn
                     }
                 }
             }
-            catch (Exception filx)
+            catch (Exception ex)
             {
-                XL.ShowWSErrMsg(filx.Message, "User Validation");
+                XL.ShowWSErrMsg(ex.Message, "User Validation");
                 VantageUser.UserDetails.ValidUser = false;
             }
         }
@@ -482,9 +482,9 @@ namespace DALNORIA.Vantage.AddIn
 
                 bStockListInitialized = true;
             }
-            catch (Exception filx)
+            catch (Exception ex)
             {
-                MessageBox.Show(filx.Message, "Refresh Stock Items", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                MessageBox.Show(ex.Message, "Refresh Stock Items", MessageBoxButtons.OK, MessageBoxIcon.Error);
                 bStockListInitialized = false;
             }
         }
@@ -562,9 +562,9 @@ namespace DALNORIA.Vantage.AddIn
 
                 foreach (string htStkXRef in htStocksXRef)
                 {
-                    string[] hisx;
-                    hisx = htStkXRef.Split(fieldDelim);
-                    this.AddStockCategorySubItems(Convert.ToInt32(hisx[0]), Convert.ToInt32(hisx[1]), Convert.ToInt32(hisx[2]));
+                    string[] xRefFields;
+                    xRefFields = htStkXRef.Split(fieldDelim);
+                    this.AddStockCategorySubItems(Convert.ToInt32(xRefFields[0]), Convert.ToInt32(xRefFields[1]), Convert.ToInt32(xRefFields[2]));
                 }
 
                 return true;
@@ -786,9 +786,9 @@ namespace DALNORIA.Vantage.AddIn
 
                 bDataListInitialized = true;
             }
-            catch (Exception filx)
+            catch (Exception ex)
             {
-                MessageBox.Show(filx.Message, "Refresh Data Items", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                MessageBox.Show(ex.Message, "Refresh Data Items", MessageBoxButtons.OK, MessageBoxIcon.Error);
                 bDataListInitialized = false;
             }
         }
@@ -893,9 +893,9 @@ namespace DALNORIA.Vantage.AddIn
                 string[] htItemsXRef = sHTItemsXRef.TrimEnd(rowDelim).Split(rowDelim);
                 foreach (string htItmXRef in htItemsXRef)
                 {
-                    string[] hisx;
-                    hisx = htItmXRef.Split(fieldDelim);
-                    this.AddItemCategorySubItems(Convert.ToInt32(hisx[0]), Convert.ToInt32(hisx[1]), Convert.ToInt32(hisx[2]));
+                    string[] xRefFields;
+                    xRefFields = htItmXRef.Split(fieldDelim);
+                    this.AddItemCategorySubItems(Convert.ToInt32(xRefFields[0]), Convert.ToInt32(xRefFields[1]), Convert.ToInt32(xRefFields[2]));
                 }
 
                 return true;
@@ -948,10 +948,10 @@ namespace DALNORIA.Vantage.AddIn
 
             DateTime start = DateTime.Now;
             bool chgXRefDataItems = fullRead;
-            bool chgXRefCalc = fullRead;
+            bool chgXRefStocks = fullRead;
             if (!fullRead)
             {
-                chgXRefCalc = !ReadStockData();
+                chgXRefStocks = !ReadStockData();
                 chgXRefDataItems = !ReadItemData();
             }
             fu_a = DateTime.Now - start;
@@ -961,7 +961,7 @@ namespace DALNORIA.Vantage.AddIn
             IAsyncResult ar =  rdi.BeginInvoke(chgXRefDataItems, null, null);
             
             DateTime start_temp = DateTime.Now;
-            VantageData.VantageDB.RefreshTickerList(chgXRefCalc);
+            VantageData.VantageDB.RefreshTickerList(chgXRefStocks);
             rts_a = DateTime.Now - start_temp;
 
             rdi.EndInvoke(ar);
@@ -1099,28 +1099,28 @@ namespace DALNORIA.Vantage.AddIn
                 {
                     cFormula = String.Format(formatVal, itemSymbol, symbol, dateInfo, dpFlag, XL.CurrentCulture.TextInfo.ListSeparator);
                 }
-                DataRow fromDr = VantageData.DTValues.NewRow();
-                fromDr["Symbol"] = symbol;
-                fromDr["ItemSymbol"] = itemSymbol;
-                fromDr["DateInfo"] = dateInfo;
-                fromDr["XLDateInfo"] = VantageDate.Date.ConvertTDCToXLDateInfo(dateInfo, symbol, true);
-                fromDr["DPFlag"] = dpFlag;  
-                fromDr["Formula"] = cFormula;
-                fromDr["Value"] = sValue;
-                fromDr["ToBeRefreshed"] = false;
+                DataRow newDr = VantageData.DTValues.NewRow();
+                newDr["Symbol"] = symbol;
+                newDr["ItemSymbol"] = itemSymbol;
+                newDr["DateInfo"] = dateInfo;
+                newDr["XLDateInfo"] = VantageDate.Date.ConvertTDCToXLDateInfo(dateInfo, symbol, true);
+                newDr["DPFlag"] = dpFlag;  
+                newDr["Formula"] = cFormula;
+                newDr["Value"] = sValue;
+                newDr["ToBeRefreshed"] = false;
 
                 
                 if (dateInfo.StartsWith("F"))
                 {
-                    fromDr["DateInfoSymbol"] = symbol;
+                    newDr["DateInfoSymbol"] = symbol;
                 }
                 DataDictItem dItm = VantageData.HTItemsSymbol[itemSymbol] as DataDictItem;
                 string itemName = itemSymbol;
                 itemName = GetDPItemName(dItm.Name, dpFlag);
-                fromDr["ItemName"] = itemName;
-                fromDr["TimeBackType"] = dItm.TimeBackType;
+                newDr["ItemName"] = itemName;
+                newDr["TimeBackType"] = dItm.TimeBackType;
 
-                VantageData.DTValues.Rows.Add(fromDr);
+                VantageData.DTValues.Rows.Add(newDr);
             }
             VantageData.DTValues.EndLoadData();
             VantageData.DTValues.AcceptChanges();
