@@ -112,9 +112,9 @@ namespace DALNORIA.Vantage.AddIn
             get 
             {
 
-                TimeSpan ws_o = TimeSpan.Zero;
-                TimeSpan p_w = TimeSpan.Zero;
-                TimeSpan t_u = TimeSpan.Zero;
+                TimeSpan createTime = TimeSpan.Zero;
+                TimeSpan setupTime = TimeSpan.Zero;
+                TimeSpan testTime = TimeSpan.Zero;
                 DateTime start = DateTime.Now;
 
                 if (vantageWS == null)
@@ -122,7 +122,7 @@ namespace DALNORIA.Vantage.AddIn
                     DateTime ws_start = DateTime.Now;
 
                     this.vantageWS = new WS.VantageWS();
-                    ws_o = DateTime.Now - ws_start;
+                    createTime = DateTime.Now - ws_start;
 
                     ws_start = DateTime.Now;
 
@@ -139,7 +139,7 @@ namespace DALNORIA.Vantage.AddIn
                         this.vantageWS.Proxy = webProxy;
                     }
 
-                    p_w = DateTime.Now - ws_start;
+                    setupTime = DateTime.Now - ws_start;
 
                     ws_start = DateTime.Now;
                     try
@@ -188,7 +188,7 @@ namespace DALNORIA.Vantage.AddIn
                         }
                     }
 
-                    t_u = DateTime.Now - ws_start;
+                    testTime = DateTime.Now - ws_start;
 
                     TimeSpan final = DateTime.Now - start;
                 }
@@ -256,20 +256,19 @@ namespace DALNORIA.Vantage.AddIn
             {
                 DateTime start = DateTime.Now;
 
-                TimeSpan es_a = TimeSpan.Zero;
-                TimeSpan tka_a = TimeSpan.Zero;
-                TimeSpan nat_a = TimeSpan.Zero;
-                TimeSpan vu_a = TimeSpan.Zero;
+                TimeSpan checkTime = TimeSpan.Zero;
+                TimeSpan tokenTime = TimeSpan.Zero;
+                TimeSpan validateTime = TimeSpan.Zero;
 
                 if (!VantageUser.UserDetails.InitialUser)
                 {
-                    es_a = DateTime.Now - start;
+                    checkTime = DateTime.Now - start;
 
                     start = DateTime.Now;
 
                     VantageWebSvc.AuthenticationTokenValue = VantageUser.UserDetails.GetNewAuthenticationToken();
                     
-                    tka_a = DateTime.Now - start;
+                    tokenTime = DateTime.Now - start;
 
                     start = DateTime.Now;
                     string userInfo = "";
@@ -278,7 +277,7 @@ namespace DALNORIA.Vantage.AddIn
                     {
                         if (VantageWebSvc.ValidateUserCredentials(out userInfo))
                         {
-                            nat_a = DateTime.Now - start;
+                            validateTime = DateTime.Now - start;
 
                             VantageUser.UserDetails.UserInfo = userInfo;
                             VantageUser.UserDetails.ValidUser = true;
@@ -335,8 +334,7 @@ namespace DALNORIA.Vantage.AddIn
             try
             {
                 bStockListInitialized = false;
-                TimeSpan ws_c = TimeSpan.Zero;
-                TimeSpan p_c = TimeSpan.Zero;
+                TimeSpan fetchTime = TimeSpan.Zero;
                 DateTime start = DateTime.Now;
                 byte[] bytCompressed;
                 int bufLength = 0;
@@ -346,7 +344,7 @@ namespace DALNORIA.Vantage.AddIn
 
                 DataSet dsTable = this.DecompressDataSet(bytCompressed, bufLength);
 
-                p_c = DateTime.Now - start;
+                fetchTime = DateTime.Now - start;
 
                 DataTable dtType = null;
                 DataTable dtRptType = null;
@@ -581,8 +579,7 @@ namespace DALNORIA.Vantage.AddIn
             try
             {
 
-                TimeSpan f_c = TimeSpan.Zero;
-                TimeSpan p_c = TimeSpan.Zero;
+                TimeSpan fetchTime = TimeSpan.Zero;
                 bDataListInitialized = false;
                 DateTime start = DateTime.Now;
                 byte[] bytCompressed;
@@ -592,7 +589,7 @@ namespace DALNORIA.Vantage.AddIn
 
                 DataSet dsTable = this.DecompressDataSet(bytCompressed, bufLength);
 
-                p_c = DateTime.Now - start;
+                fetchTime = DateTime.Now - start;
 
                 DataTable dtUserLists = null;
                 DataTable dtCalcs = null;
@@ -941,10 +938,9 @@ namespace DALNORIA.Vantage.AddIn
 
         public void RefreshUserData(bool fullRead)
         {
-            TimeSpan fu_a = TimeSpan.Zero;
-            TimeSpan rdi_a = TimeSpan.Zero;
-            TimeSpan rts_a = TimeSpan.Zero;
-            TimeSpan tt_a = TimeSpan.Zero;
+            TimeSpan readFilesTime = TimeSpan.Zero;
+            TimeSpan tickerListTime = TimeSpan.Zero;
+            TimeSpan totalTime = TimeSpan.Zero;
 
             DateTime start = DateTime.Now;
             bool chgXRefDataItems = fullRead;
@@ -954,7 +950,7 @@ namespace DALNORIA.Vantage.AddIn
                 chgXRefStocks = !ReadStockData();
                 chgXRefDataItems = !ReadItemData();
             }
-            fu_a = DateTime.Now - start;
+            readFilesTime = DateTime.Now - start;
 
             start = DateTime.Now;
             RefreshDataItems_Delegate rdi = new RefreshDataItems_Delegate(this.RefreshDataItems);
@@ -962,11 +958,11 @@ namespace DALNORIA.Vantage.AddIn
             
             DateTime start_temp = DateTime.Now;
             VantageData.VantageDB.RefreshTickerList(chgXRefStocks);
-            rts_a = DateTime.Now - start_temp;
+            tickerListTime = DateTime.Now - start_temp;
 
             rdi.EndInvoke(ar);
             
-            tt_a = DateTime.Now - start;
+            totalTime = DateTime.Now - start;
         }
 
         public string GetDPItemName(string itemName, int dpFlag)
