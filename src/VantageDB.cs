@@ -169,12 +169,11 @@ namespace DALNORIA.Vantage.AddIn
                                     {
                                         if (vantageWS.Proxy != null)
                                         {
-                                            vantageWS.Proxy.Credentials = (ICredentials)f.UserCredential;
+                                            vantageWS.Proxy.Credentials = f.UserCredential;
                                         }
                                         else
                                         {
-                                            NetworkCredential n = f.UserCredential;
-                                            WebRequest.DefaultWebProxy.Credentials = n;
+                                            WebRequest.DefaultWebProxy.Credentials = f.UserCredential;
                                         }
                                         SendTestWSRequest();
                                     }
@@ -354,7 +353,6 @@ namespace DALNORIA.Vantage.AddIn
                     fullRead = Convert.ToBoolean((int)dsTable.Tables[0].Rows[0][1]);
                 }
 
-                DataSet ds = dsTable;
                 TextInfo ti = new CultureInfo("en-US", false).TextInfo;
                 int catId = -1;
                 int listId = -1;
@@ -362,7 +360,7 @@ namespace DALNORIA.Vantage.AddIn
 
                 if (fullRead)
                 {
-                    DataTable dt = ds.Tables[1];
+                    DataTable dt = dsTable.Tables[1];
                     VantageData.HTStocks = null;
                     VantageData.HTStocksSymbol = null;
                     VantageData.HTStocks = new Hashtable();
@@ -390,7 +388,7 @@ namespace DALNORIA.Vantage.AddIn
 
                     VantageData.HTStocksCategories = null;
                     VantageData.HTStocksCategories = new Hashtable();
-                    DataTable dtCat = ds.Tables[2];
+                    DataTable dtCat = dsTable.Tables[2];
                     sb = new StringBuilder();
                     for (int i = 0; i < dtCat.Rows.Count; i++)
                     {
@@ -406,7 +404,7 @@ namespace DALNORIA.Vantage.AddIn
 
                     this.WriteToFile(datStockCatFilename, sb);
 
-                    DataTable dtCatList = ds.Tables[3];
+                    DataTable dtCatList = dsTable.Tables[3];
 
                     sb = new StringBuilder();
                     for (int i = 0; i < dtCatList.Rows.Count; i++)
@@ -1171,7 +1169,6 @@ namespace DALNORIA.Vantage.AddIn
                         string sRes = valueRow["Value"].ToString();
                         result = sRes;
                         type = type.Trim();
-                        object cRes = null;
                         if (type != "" && sRes != cantCall)
                         {
                             Type toType = Type.GetType("System." + type);
@@ -1179,8 +1176,7 @@ namespace DALNORIA.Vantage.AddIn
                             {
                                 toType = Type.GetType("System.Decimal");
                             }
-                            cRes = Convert.ChangeType(result, toType);
-                            result = cRes;
+                            result = Convert.ChangeType(result, toType);
                         }
 
                     }
@@ -1213,15 +1209,13 @@ namespace DALNORIA.Vantage.AddIn
                 Hashtable table = new Hashtable();
                 foreach (string t in tl)
                 {
-                    string key = t;
-                    table.Add(key.Trim(), ctr++);
+                    table.Add(t.Trim(), ctr++);
                 }
                 ctr = 0;
                 Hashtable itemTable = new Hashtable();
                 foreach (string it in itl)
                 {
-                    string key = it;
-                    itemTable.Add(key.Trim(), ctr++); ;
+                    itemTable.Add(it.Trim(), ctr++);
                 }
 
                 Hashtable updatedTimePeriods = new Hashtable();
@@ -1248,10 +1242,8 @@ namespace DALNORIA.Vantage.AddIn
                     dtTickerOrder.BeginLoadData();
                     foreach (string t in tl)
                     {
-                        string key = t;
-
                         DataRow dr = dtTickerOrder.NewRow();
-                        dr[0] = key.Trim();
+                        dr[0] = t.Trim();
                         dr[1] = ctr++;
                         dtTickerOrder.Rows.Add(dr);
                     }
@@ -1264,10 +1256,8 @@ namespace DALNORIA.Vantage.AddIn
                     dtItemOrder.BeginLoadData();
                     foreach (string it in itl)
                     {
-                        string key = it;
-
                         DataRow dr = dtItemOrder.NewRow();
-                        dr[0] = key.Trim();
+                        dr[0] = it.Trim();
                         dr[1] = ctr++;
                         dtItemOrder.Rows.Add(dr);
                     }
@@ -1316,11 +1306,9 @@ namespace DALNORIA.Vantage.AddIn
 
                     foreach (DataRow ret in dCompact.Rows)
                     {
-                        string overValueReplaceStr;
                         try
                         {
-                            overValueReplaceStr = ret["Value"].ToString();
-                            ret["Value"] = overValueReplaceStr;
+                            ret["Value"] = ret["Value"].ToString();
                         }
                         catch
                         {
