@@ -124,19 +124,19 @@ namespace DALNORIA.Vantage.AddIn
                 string sRet = "";
                 switch (this.stockType)
                 {
-                    case 3:
+                    case VantageDB.CD_STOCK:
                         sRet = "Stock";
                         break;
-                    case 4:
+                    case VantageDB.CD_INDUSTRYGROUP:
                         sRet = "Industry Group";
                         break;
-                    case 5:
+                    case VantageDB.CD_MAINSECTOR:
                         sRet = "Main Sector";
                         break;
-                    case 6:
+                    case VantageDB.CD_SUBSECTOR:
                         sRet = "Sub Sector";
                         break;
-                    case 7:
+                    case VantageDB.CD_MAININDUSTRY:
                         sRet = "Main Industry";
                         break;
                     default:
