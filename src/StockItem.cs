@@ -54,14 +54,14 @@ namespace DALNORIA.Vantage.AddIn
             // Fewer than five parts leaves every field at its default (0 or null) with no error;
             // extra parts are ignored. Convert.ToInt32 throws FormatException on non-numeric text
             // and turns a null part into 0.
-            string[] x = stockItemData.Split(new char[] { '`' });
-            if (x.Length >= 5)
+            string[] parts = stockItemData.Split(new char[] { '`' });
+            if (parts.Length >= 5)
             {
-                this.osid = Convert.ToInt32(x[0]);
-                this.symbol = x[1];
-                this.coName = x[2];
-                this.stockType = Convert.ToInt32(x[3]);
-                this.fiscalMonthEnd = Convert.ToInt32(x[4]);
+                this.osid = Convert.ToInt32(parts[0]);
+                this.symbol = parts[1];
+                this.coName = parts[2];
+                this.stockType = Convert.ToInt32(parts[3]);
+                this.fiscalMonthEnd = Convert.ToInt32(parts[4]);
             }
         }
         #endregion
