@@ -296,10 +296,10 @@ namespace DALNORIA.Vantage.AddIn
 				{
 					userInput = streamReader.ReadToEnd();
 				}
-				string[] OutInSplit = userInput.Split(delimiter);
-				if (OutInSplit.Length > 5)
+				string[] profileFields = userInput.Split(delimiter);
+				if (profileFields.Length > 5)
 				{
-					SetUserInfo(OutInSplit[0], OutInSplit[1], OutInSplit[2],OutInSplit[3],OutInSplit[4],OutInSplit[5],OutInSplit[6], OutInSplit[7]);
+					SetUserInfo(profileFields[0], profileFields[1], profileFields[2],profileFields[3],profileFields[4],profileFields[5],profileFields[6], profileFields[7]);
 					GenerateAccessCode();
 				}
 				initialUser = false;
@@ -315,7 +315,7 @@ namespace DALNORIA.Vantage.AddIn
 		}
 		public void WriteUserProfile()
 		{
-			string xmlUserProfile = UserId + delimiter +
+			string userProfile = UserId + delimiter +
 				Password + delimiter +
 				WebServer + delimiter +
 				BackupWebServer + delimiter +
@@ -323,17 +323,17 @@ namespace DALNORIA.Vantage.AddIn
 				ProxyServer + delimiter +
 				ProxyUser + delimiter +
 				ProxyPassword + delimiter;
-			WriteUserProfile(xmlUserProfile);
+			WriteUserProfile(userProfile);
 		}
 
-		public void WriteUserProfile(string xmlProfile)
+		public void WriteUserProfile(string profile)
 		{
 			using (StreamWriter streamWriter = new StreamWriter(UserProfileFileName))
 			{
-				streamWriter.WriteLine(xmlProfile);
+				streamWriter.WriteLine(profile);
 			}
-			string[] OutInSplit = xmlProfile.Split(delimiter);
-			if (OutInSplit.Length >= 2)
+			string[] profileFields = profile.Split(delimiter);
+			if (profileFields.Length >= 2)
 			{
 				try
 				{
@@ -343,8 +343,8 @@ namespace DALNORIA.Vantage.AddIn
 					Microsoft.Win32.RegistryKey BaseKey = Microsoft.Win32.Registry.CurrentUser.OpenSubKey(regPath,true);
 					if (BaseKey != null)
 					{
-						BaseKey.SetValue(userIdKey,OutInSplit[0]);
-						string pwToStore = OutInSplit[1];
+						BaseKey.SetValue(userIdKey,profileFields[0]);
+						string pwToStore = profileFields[1];
 						BaseKey.SetValue(passwordKey,pwToStore);
 						BaseKey.Close();
 					}
