@@ -212,11 +212,11 @@ namespace DALNORIA.Vantage.AddIn
         /// The code is stored upper-cased, and "FS" in any case gets view index 2. A null code
         /// throws here.
         /// </summary>
-        public Category(int iPCatId, string sPName, string iPCode, int iPOrder, string sUserId) : this()
+        public Category(int iPCatId, string sPName, string sPCode, int iPOrder, string sUserId) : this()
         {
             catId = iPCatId;
             catName = sPName;
-            code = iPCode.ToUpper();
+            code = sPCode.ToUpper();
             userId = sUserId;
             order = iPOrder;
             if (code == "FS")
