@@ -36,48 +36,48 @@ namespace DALNORIA.Vantage.AddIn {
             // The backtick is the only separator and nothing is escaped, so a backtick inside any
             // string field such as histDesc or max splits it and moves every later field over by
             // one.
-            string divisor = "`";
+            string separator = "`";
             // Field order here must stay in step with the parsing constructor, which reads by
             // fixed position; inserting or reordering a field breaks reading of lines written in
             // the old order.
             return base.ToString()
-                + divisor
+                + separator
                 + itemSymbol
-                + divisor
+                + separator
                 + timeBack.ToString()
-                + divisor
+                + separator
                 + cdScale
-                + divisor
+                + separator
                 + histDescIncr.ToString()
-                + divisor
+                + separator
                 + histDesc
-                + divisor
+                + separator
                 + dateType.ToString()
-                + divisor
+                + separator
                 + tbType.ToString()
-                + divisor
+                + separator
                 + fScreens.ToString()
-                + divisor
+                + separator
                 + fReports.ToString()
-                + divisor
+                + separator
                 + fCommonSize.ToString()
-                + divisor
+                + separator
                 + numDecimal.ToString()
-                + divisor
+                + separator
                 + length.ToString()
-                + divisor
+                + separator
                 + iScale.ToString()
-                + divisor
+                + separator
                 + order.ToString()
-                + divisor
+                + separator
                 + max
-                + divisor
+                + separator
                 + min
-                + divisor
+                + separator
                 + avg
-                + divisor
+                + separator
                 + cnt
-                + divisor
+                + separator
                 + med;
         }
 
