@@ -94,11 +94,8 @@ namespace DALNORIA.Vantage.AddIn {
             // Declare local variables
             string[] dataDictItemDataArray;
 
-            // Raw string that need to parse
-            string rawString = dataDictItemData;
-
             // parse the raw string base on ` and put them to a array
-            dataDictItemDataArray = rawString.Split('`');
+            dataDictItemDataArray = dataDictItemData.Split('`');
 
             // update data-member with the value being unpacked from dataDictItemDataArray
             this.itemType = dataDictItemDataArray[0];
