@@ -247,7 +247,7 @@ namespace DALNORIA.Vantage.AddIn
 				// DayOfWeek is 1 to 5 here because weekends have already moved back to Friday, so
 				// this adds 0 to 4 days. For example, Wednesday plus 2 gives Friday, and timeback
 				// -1 then gives the previous Friday.
-				dt = dt.AddDays(5 - (int)dt.DayOfWeek  );
+				dt = dt.AddDays((int)DayOfWeek.Friday - (int)dt.DayOfWeek  );
 			}
 
 			return dt.AddDays(timeback * 7);
