@@ -112,9 +112,9 @@ namespace DALNORIA.Vantage.AddIn
             get 
             {
 
-                TimeSpan ws_o = TimeSpan.Zero;
-                TimeSpan p_w = TimeSpan.Zero;
-                TimeSpan t_u = TimeSpan.Zero;
+                TimeSpan createTime = TimeSpan.Zero;
+                TimeSpan setupTime = TimeSpan.Zero;
+                TimeSpan testTime = TimeSpan.Zero;
                 DateTime start = DateTime.Now;
 
                 if (vantageWS == null)
@@ -122,7 +122,7 @@ namespace DALNORIA.Vantage.AddIn
                     DateTime ws_start = DateTime.Now;
 
                     this.vantageWS = new WS.VantageWS();
-                    ws_o = DateTime.Now - ws_start;
+                    createTime = DateTime.Now - ws_start;
 
                     ws_start = DateTime.Now;
 
@@ -139,7 +139,7 @@ namespace DALNORIA.Vantage.AddIn
                         this.vantageWS.Proxy = webProxy;
                     }
 
-                    p_w = DateTime.Now - ws_start;
+                    setupTime = DateTime.Now - ws_start;
 
                     ws_start = DateTime.Now;
                     try
@@ -169,12 +169,11 @@ namespace DALNORIA.Vantage.AddIn
                                     {
                                         if (vantageWS.Proxy != null)
                                         {
-                                            vantageWS.Proxy.Credentials = (ICredentials)f.UserCredential;
+                                            vantageWS.Proxy.Credentials = f.UserCredential;
                                         }
                                         else
                                         {
-                                            NetworkCredential n = f.UserCredential;
-                                            WebRequest.DefaultWebProxy.Credentials = n;
+                                            WebRequest.DefaultWebProxy.Credentials = f.UserCredential;
                                         }
                                         SendTestWSRequest();
                                     }
@@ -188,7 +187,7 @@ namespace DALNORIA.Vantage.AddIn
                         }
                     }
 
-                    t_u = DateTime.Now - ws_start;
+                    testTime = DateTime.Now - ws_start;
 
                     TimeSpan final = DateTime.Now - start;
                 }
@@ -256,20 +255,19 @@ namespace DALNORIA.Vantage.AddIn
             {
                 DateTime start = DateTime.Now;
 
-                TimeSpan es_a = TimeSpan.Zero;
-                TimeSpan tka_a = TimeSpan.Zero;
-                TimeSpan nat_a = TimeSpan.Zero;
-                TimeSpan vu_a = TimeSpan.Zero;
+                TimeSpan checkTime = TimeSpan.Zero;
+                TimeSpan tokenTime = TimeSpan.Zero;
+                TimeSpan validateTime = TimeSpan.Zero;
 
                 if (!VantageUser.UserDetails.InitialUser)
                 {
-                    es_a = DateTime.Now - start;
+                    checkTime = DateTime.Now - start;
 
                     start = DateTime.Now;
 
                     VantageWebSvc.AuthenticationTokenValue = VantageUser.UserDetails.GetNewAuthenticationToken();
                     
-                    tka_a = DateTime.Now - start;
+                    tokenTime = DateTime.Now - start;
 
                     start = DateTime.Now;
                     string userInfo = "";
@@ -278,7 +276,7 @@ namespace DALNORIA.Vantage.AddIn
                     {
                         if (VantageWebSvc.ValidateUserCredentials(out userInfo))
                         {
-                            nat_a = DateTime.Now - start;
+                            validateTime = DateTime.Now - start;
 
                             VantageUser.UserDetails.UserInfo = userInfo;
                             VantageUser.UserDetails.ValidUser = true;
@@ -295,9 +293,9 @@ namespace DALNORIA.Vantage.AddIn
                     }
                 }
             }
-            catch (Exception filx)
+            catch (Exception ex)
             {
-                XL.ShowWSErrMsg(filx.Message, "User Validation");
+                XL.ShowWSErrMsg(ex.Message, "User Validation");
                 VantageUser.UserDetails.ValidUser = false;
             }
         }
@@ -335,8 +333,7 @@ namespace DALNORIA.Vantage.AddIn
             try
             {
                 bStockListInitialized = false;
-                TimeSpan ws_c = TimeSpan.Zero;
-                TimeSpan p_c = TimeSpan.Zero;
+                TimeSpan fetchTime = TimeSpan.Zero;
                 DateTime start = DateTime.Now;
                 byte[] bytCompressed;
                 int bufLength = 0;
@@ -346,7 +343,7 @@ namespace DALNORIA.Vantage.AddIn
 
                 DataSet dsTable = this.DecompressDataSet(bytCompressed, bufLength);
 
-                p_c = DateTime.Now - start;
+                fetchTime = DateTime.Now - start;
 
                 DataTable dtType = null;
                 DataTable dtRptType = null;
@@ -356,7 +353,6 @@ namespace DALNORIA.Vantage.AddIn
                     fullRead = Convert.ToBoolean((int)dsTable.Tables[0].Rows[0][1]);
                 }
 
-                DataSet ds = dsTable;
                 TextInfo ti = new CultureInfo("en-US", false).TextInfo;
                 int catId = -1;
                 int listId = -1;
@@ -364,7 +360,7 @@ namespace DALNORIA.Vantage.AddIn
 
                 if (fullRead)
                 {
-                    DataTable dt = ds.Tables[1];
+                    DataTable dt = dsTable.Tables[1];
                     VantageData.HTStocks = null;
                     VantageData.HTStocksSymbol = null;
                     VantageData.HTStocks = new Hashtable();
@@ -392,7 +388,7 @@ namespace DALNORIA.Vantage.AddIn
 
                     VantageData.HTStocksCategories = null;
                     VantageData.HTStocksCategories = new Hashtable();
-                    DataTable dtCat = ds.Tables[2];
+                    DataTable dtCat = dsTable.Tables[2];
                     sb = new StringBuilder();
                     for (int i = 0; i < dtCat.Rows.Count; i++)
                     {
@@ -408,7 +404,7 @@ namespace DALNORIA.Vantage.AddIn
 
                     this.WriteToFile(datStockCatFilename, sb);
 
-                    DataTable dtCatList = ds.Tables[3];
+                    DataTable dtCatList = dsTable.Tables[3];
 
                     sb = new StringBuilder();
                     for (int i = 0; i < dtCatList.Rows.Count; i++)
@@ -482,9 +478,9 @@ namespace DALNORIA.Vantage.AddIn
 
                 bStockListInitialized = true;
             }
-            catch (Exception filx)
+            catch (Exception ex)
             {
-                MessageBox.Show(filx.Message, "Refresh Stock Items", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                MessageBox.Show(ex.Message, "Refresh Stock Items", MessageBoxButtons.OK, MessageBoxIcon.Error);
                 bStockListInitialized = false;
             }
         }
@@ -562,9 +558,9 @@ namespace DALNORIA.Vantage.AddIn
 
                 foreach (string htStkXRef in htStocksXRef)
                 {
-                    string[] hisx;
-                    hisx = htStkXRef.Split(fieldDelim);
-                    this.AddStockCategorySubItems(Convert.ToInt32(hisx[0]), Convert.ToInt32(hisx[1]), Convert.ToInt32(hisx[2]));
+                    string[] xRefFields;
+                    xRefFields = htStkXRef.Split(fieldDelim);
+                    this.AddStockCategorySubItems(Convert.ToInt32(xRefFields[0]), Convert.ToInt32(xRefFields[1]), Convert.ToInt32(xRefFields[2]));
                 }
 
                 return true;
@@ -581,8 +577,7 @@ namespace DALNORIA.Vantage.AddIn
             try
             {
 
-                TimeSpan f_c = TimeSpan.Zero;
-                TimeSpan p_c = TimeSpan.Zero;
+                TimeSpan fetchTime = TimeSpan.Zero;
                 bDataListInitialized = false;
                 DateTime start = DateTime.Now;
                 byte[] bytCompressed;
@@ -592,7 +587,7 @@ namespace DALNORIA.Vantage.AddIn
 
                 DataSet dsTable = this.DecompressDataSet(bytCompressed, bufLength);
 
-                p_c = DateTime.Now - start;
+                fetchTime = DateTime.Now - start;
 
                 DataTable dtUserLists = null;
                 DataTable dtCalcs = null;
@@ -786,9 +781,9 @@ namespace DALNORIA.Vantage.AddIn
 
                 bDataListInitialized = true;
             }
-            catch (Exception filx)
+            catch (Exception ex)
             {
-                MessageBox.Show(filx.Message, "Refresh Data Items", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                MessageBox.Show(ex.Message, "Refresh Data Items", MessageBoxButtons.OK, MessageBoxIcon.Error);
                 bDataListInitialized = false;
             }
         }
@@ -893,9 +888,9 @@ namespace DALNORIA.Vantage.AddIn
                 string[] htItemsXRef = sHTItemsXRef.TrimEnd(rowDelim).Split(rowDelim);
                 foreach (string htItmXRef in htItemsXRef)
                 {
-                    string[] hisx;
-                    hisx = htItmXRef.Split(fieldDelim);
-                    this.AddItemCategorySubItems(Convert.ToInt32(hisx[0]), Convert.ToInt32(hisx[1]), Convert.ToInt32(hisx[2]));
+                    string[] xRefFields;
+                    xRefFields = htItmXRef.Split(fieldDelim);
+                    this.AddItemCategorySubItems(Convert.ToInt32(xRefFields[0]), Convert.ToInt32(xRefFields[1]), Convert.ToInt32(xRefFields[2]));
                 }
 
                 return true;
@@ -941,32 +936,31 @@ namespace DALNORIA.Vantage.AddIn
 
         public void RefreshUserData(bool fullRead)
         {
-            TimeSpan fu_a = TimeSpan.Zero;
-            TimeSpan rdi_a = TimeSpan.Zero;
-            TimeSpan rts_a = TimeSpan.Zero;
-            TimeSpan tt_a = TimeSpan.Zero;
+            TimeSpan readFilesTime = TimeSpan.Zero;
+            TimeSpan tickerListTime = TimeSpan.Zero;
+            TimeSpan totalTime = TimeSpan.Zero;
 
             DateTime start = DateTime.Now;
             bool chgXRefDataItems = fullRead;
-            bool chgXRefCalc = fullRead;
+            bool chgXRefStocks = fullRead;
             if (!fullRead)
             {
-                chgXRefCalc = !ReadStockData();
+                chgXRefStocks = !ReadStockData();
                 chgXRefDataItems = !ReadItemData();
             }
-            fu_a = DateTime.Now - start;
+            readFilesTime = DateTime.Now - start;
 
             start = DateTime.Now;
             RefreshDataItems_Delegate rdi = new RefreshDataItems_Delegate(this.RefreshDataItems);
             IAsyncResult ar =  rdi.BeginInvoke(chgXRefDataItems, null, null);
             
             DateTime start_temp = DateTime.Now;
-            VantageData.VantageDB.RefreshTickerList(chgXRefCalc);
-            rts_a = DateTime.Now - start_temp;
+            VantageData.VantageDB.RefreshTickerList(chgXRefStocks);
+            tickerListTime = DateTime.Now - start_temp;
 
             rdi.EndInvoke(ar);
             
-            tt_a = DateTime.Now - start;
+            totalTime = DateTime.Now - start;
         }
 
         public string GetDPItemName(string itemName, int dpFlag)
@@ -1099,28 +1093,28 @@ namespace DALNORIA.Vantage.AddIn
                 {
                     cFormula = String.Format(formatVal, itemSymbol, symbol, dateInfo, dpFlag, XL.CurrentCulture.TextInfo.ListSeparator);
                 }
-                DataRow fromDr = VantageData.DTValues.NewRow();
-                fromDr["Symbol"] = symbol;
-                fromDr["ItemSymbol"] = itemSymbol;
-                fromDr["DateInfo"] = dateInfo;
-                fromDr["XLDateInfo"] = VantageDate.Date.ConvertTDCToXLDateInfo(dateInfo, symbol, true);
-                fromDr["DPFlag"] = dpFlag;  
-                fromDr["Formula"] = cFormula;
-                fromDr["Value"] = sValue;
-                fromDr["ToBeRefreshed"] = false;
+                DataRow newDr = VantageData.DTValues.NewRow();
+                newDr["Symbol"] = symbol;
+                newDr["ItemSymbol"] = itemSymbol;
+                newDr["DateInfo"] = dateInfo;
+                newDr["XLDateInfo"] = VantageDate.Date.ConvertTDCToXLDateInfo(dateInfo, symbol, true);
+                newDr["DPFlag"] = dpFlag;  
+                newDr["Formula"] = cFormula;
+                newDr["Value"] = sValue;
+                newDr["ToBeRefreshed"] = false;
 
                 
                 if (dateInfo.StartsWith("F"))
                 {
-                    fromDr["DateInfoSymbol"] = symbol;
+                    newDr["DateInfoSymbol"] = symbol;
                 }
                 DataDictItem dItm = VantageData.HTItemsSymbol[itemSymbol] as DataDictItem;
                 string itemName = itemSymbol;
                 itemName = GetDPItemName(dItm.Name, dpFlag);
-                fromDr["ItemName"] = itemName;
-                fromDr["TimeBackType"] = dItm.TimeBackType;
+                newDr["ItemName"] = itemName;
+                newDr["TimeBackType"] = dItm.TimeBackType;
 
-                VantageData.DTValues.Rows.Add(fromDr);
+                VantageData.DTValues.Rows.Add(newDr);
             }
             VantageData.DTValues.EndLoadData();
             VantageData.DTValues.AcceptChanges();
@@ -1175,7 +1169,6 @@ namespace DALNORIA.Vantage.AddIn
                         string sRes = valueRow["Value"].ToString();
                         result = sRes;
                         type = type.Trim();
-                        object cRes = null;
                         if (type != "" && sRes != cantCall)
                         {
                             Type toType = Type.GetType("System." + type);
@@ -1183,8 +1176,7 @@ namespace DALNORIA.Vantage.AddIn
                             {
                                 toType = Type.GetType("System.Decimal");
                             }
-                            cRes = Convert.ChangeType(result, toType);
-                            result = cRes;
+                            result = Convert.ChangeType(result, toType);
                         }
 
                     }
@@ -1217,15 +1209,13 @@ namespace DALNORIA.Vantage.AddIn
                 Hashtable table = new Hashtable();
                 foreach (string t in tl)
                 {
-                    string key = t;
-                    table.Add(key.Trim(), ctr++);
+                    table.Add(t.Trim(), ctr++);
                 }
                 ctr = 0;
                 Hashtable itemTable = new Hashtable();
                 foreach (string it in itl)
                 {
-                    string key = it;
-                    itemTable.Add(key.Trim(), ctr++); ;
+                    itemTable.Add(it.Trim(), ctr++);
                 }
 
                 Hashtable updatedTimePeriods = new Hashtable();
@@ -1252,10 +1242,8 @@ namespace DALNORIA.Vantage.AddIn
                     dtTickerOrder.BeginLoadData();
                     foreach (string t in tl)
                     {
-                        string key = t;
-
                         DataRow dr = dtTickerOrder.NewRow();
-                        dr[0] = key.Trim();
+                        dr[0] = t.Trim();
                         dr[1] = ctr++;
                         dtTickerOrder.Rows.Add(dr);
                     }
@@ -1268,10 +1256,8 @@ namespace DALNORIA.Vantage.AddIn
                     dtItemOrder.BeginLoadData();
                     foreach (string it in itl)
                     {
-                        string key = it;
-
                         DataRow dr = dtItemOrder.NewRow();
-                        dr[0] = key.Trim();
+                        dr[0] = it.Trim();
                         dr[1] = ctr++;
                         dtItemOrder.Rows.Add(dr);
                     }
@@ -1320,11 +1306,9 @@ namespace DALNORIA.Vantage.AddIn
 
                     foreach (DataRow ret in dCompact.Rows)
                     {
-                        string overValueReplaceStr;
                         try
                         {
-                            overValueReplaceStr = ret["Value"].ToString();
-                            ret["Value"] = overValueReplaceStr;
+                            ret["Value"] = ret["Value"].ToString();
                         }
                         catch
                         {
