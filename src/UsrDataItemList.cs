@@ -141,7 +141,7 @@ namespace DALNORIA.Vantage.AddIn {
 
 		private void InitializeComponent() {
 			this.components = new System.ComponentModel.Container();
-			System.ComponentModel.ComponentResourceManager e = new System.ComponentModel.ComponentResourceManager(typeof(UsrDataItemList));
+			System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(UsrDataItemList));
 			this.tabDataItems = new System.Windows.Forms.TabControl();
 			this.tpCalcs = new System.Windows.Forms.TabPage();
 			this.tvCalcs = new System.Windows.Forms.TreeView();
@@ -228,7 +228,7 @@ namespace DALNORIA.Vantage.AddIn {
 			//
 			// imgItems
 			//
-			this.imgItems.ImageStream = (System.Windows.Forms.ImageListStreamer)(e.GetObject("imgItems.ImageStream"));
+			this.imgItems.ImageStream = (System.Windows.Forms.ImageListStreamer)(resources.GetObject("imgItems.ImageStream"));
 			this.imgItems.TransparentColor = System.Drawing.Color.Silver;
 			this.imgItems.Images.SetKeyName(0, "");
 			this.imgItems.Images.SetKeyName(1, "");
