@@ -5,7 +5,6 @@ using System.Drawing;
 using System.Text;
 using System.Web.Services.Protocols;
 using System.Windows.Forms;
-using ExcelApp = Microsoft.Office.Interop.Excel.Application;
 
 namespace DALNORIA.Vantage.AddIn
 {
@@ -728,7 +727,7 @@ namespace DALNORIA.Vantage.AddIn
         {
             // Returns null when the active sheet is a chart sheet or no sheet is open. That case
             // is handled by the else branch below.
-            Microsoft.Office.Interop.Excel.Worksheet xlWorksheet = ((ExcelApp) XL.Application).ActiveSheet as Microsoft.Office.Interop.Excel.Worksheet;
+            Microsoft.Office.Interop.Excel.Worksheet xlWorksheet = XL.Application.ActiveSheet as Microsoft.Office.Interop.Excel.Worksheet;
             string pasteText = "";
             string sortTicker = " TickerOrder Asc";
             string sortDate = " DateOrder Desc";
