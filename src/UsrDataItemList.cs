@@ -1413,7 +1413,7 @@ namespace DALNORIA.Vantage.AddIn {
 
 			int searchCriteria = cmbSearchOption.SelectedIndex;
 
-			//De - Duping keyproject
+			//De - Duping keywords
 			String sAllWords = sLower.Replace("  "," ");
 			String[] sAnyWords = sAllWords.Split(new char[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
 			string itemName = "";
