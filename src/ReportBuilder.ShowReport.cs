@@ -20,7 +20,7 @@ namespace DALNORIA.Vantage.AddIn
 					return;
 
 			Excel.Worksheet xlSheet = XL.ActiveSheet;
-			((Excel.Range)xlSheet.get_Range(targetCell, Type.Missing)).Select();
+			xlSheet.get_Range(targetCell, Type.Missing).Select();
 
 			// Pasted cells raise Change, which fits their columns.
 			EventDel_Change = new Excel.DocEvents_ChangeEventHandler(xlSheet_Change);

@@ -256,7 +256,7 @@ namespace DALNORIA.Vantage.AddIn
 				// reused.
 				htSymbolAddress = new System.Collections.Hashtable();
 					
-				Excel.Range cell		= (Excel.Range)XL.ActiveSheet.get_Range(targetCell,Type.Missing);
+				Excel.Range cell		= XL.ActiveSheet.get_Range(targetCell,Type.Missing);
 				int curRow				= cell.Row;
 				int curCol				= cell.Column;
 				string sTableHTML		= "";							//keep an blank string to get started
