@@ -879,9 +879,9 @@ namespace DALNORIA.Vantage.AddIn
 			string stockNodeVal			= "";					//stock node value for the formula parsing
 			string itemSym				= "";
 			DataRow drDataRow			= null;					//holds the current row
-			string tZDateText			= "";					//z node cell
+			string zCellHTML			= "";					//z node cell
 			string xCellHTML			= "";					//x node cell of the current row
-			string zNodeHT				= "";
+			string zNodeVal				= "";
 			string yNodeVal				= "";
 			string xNodeVal				= "";
 			string excelFormula			= "";					//holds the excelformula for value
@@ -901,7 +901,7 @@ namespace DALNORIA.Vantage.AddIn
 				{
 					// get node values
 					drDataRow			= drResult[i];														//Get the Current row			
-					zNodeHT				= drDataRow[zNodeName].ToString().Trim();
+					zNodeVal			= drDataRow[zNodeName].ToString().Trim();
 					yNodeVal			= drDataRow[yNodeName].ToString();
 					xNodeVal			= drDataRow[xNodeName].ToString();
 					itemSym				= drDataRow["itemSymbol"].ToString();
@@ -912,20 +912,20 @@ namespace DALNORIA.Vantage.AddIn
 				{
 					// last row in DBackResult is almost blank
 					emptyDbacknodeLog	= true;
-					zNodeHT				= "";
+					zNodeVal			= "";
 					yNodeVal			= "";
 					xNodeVal			= "";
 					excelFormula		= "";
 					yNodeDPFlag			= 0;
 				}
 
-				tZDateText		= "";
+				zCellHTML		= "";
 				xCellHTML		= "";
 
 				// set the header cells
 				if (bFirstLoop)
 				{
-					prevZValue			= zNodeHT;
+					prevZValue			= zNodeVal;
 					prevXValue			= xNodeVal;
 					bFirstLoop			= false;
 					labelColCount		= 0;
@@ -941,7 +941,7 @@ namespace DALNORIA.Vantage.AddIn
 						}
 						else
 						{
-							if (zNodeHT != "")
+							if (zNodeVal != "")
 							{
 								tBlank		= tZStyleZ;
 								initialXPos	= xlStartCol + 1;
@@ -953,9 +953,9 @@ namespace DALNORIA.Vantage.AddIn
 							tableBody	= tZStyle1;
 						}
 
-						if (multipleSheets && zNodeHT == "") emptySheet = true;
+						if (multipleSheets && zNodeVal == "") emptySheet = true;
 					}
-					if (zNodeHT != "") headerRowCount++;
+					if (zNodeVal != "") headerRowCount++;
 					if (yNodeVal != "") headerRowCount++;
 					xColCount		= xlStartCol + labelColCount;
 					yRowCount		= xlStartRow + headerRowCount;
@@ -963,7 +963,7 @@ namespace DALNORIA.Vantage.AddIn
 				}
 
 				// a new x value starts a new row
-				if (prevXValue != xNodeVal || emptyDbacknodeLog || multipleSheets && zNodeHT != "" && prevZValue != zNodeHT)
+				if (prevXValue != xNodeVal || emptyDbacknodeLog || multipleSheets && zNodeVal != "" && prevZValue != zNodeVal)
 				{
 					if (prevXValue != "")
 					{
@@ -994,7 +994,7 @@ namespace DALNORIA.Vantage.AddIn
 
 				// On one sheet every new row also passes through here, so the z header is only
 				// written once during the first row, when its width is known.
-				if (prevZValue != zNodeHT || zNodeHT == "" || (!multipleSheets && bNewRow))
+				if (prevZValue != zNodeVal || zNodeVal == "" || (!multipleSheets && bNewRow))
 				{
 					if (multipleSheets)
 					{
@@ -1008,23 +1008,23 @@ namespace DALNORIA.Vantage.AddIn
 							{
 								if (zNodeName == dateNode)
 								{
-									tZDateText = string.Format(dZStyle,zColSpan,GetDateNodeVal(prevZValue,stockNodeVal,zStockCellAddress));
+									zCellHTML = string.Format(dZStyle,zColSpan,GetDateNodeVal(prevZValue,stockNodeVal,zStockCellAddress));
 								}
 								else if (zNodeName == symbolNode)
 								{
-									tZDateText = string.Format(tZStyle,zColSpan,GetSymbolAddress(prevZValue,curRowNumber,curColNumber));
+									zCellHTML = string.Format(tZStyle,zColSpan,GetSymbolAddress(prevZValue,curRowNumber,curColNumber));
 								}
 								else
 								{
-									tZDateText = string.Format(tZStyle,zColSpan,prevZValue);
+									zCellHTML = string.Format(tZStyle,zColSpan,prevZValue);
 								}
 							}
 
 							tGT	+= "<table border='1'>";					//start table
 
 							//body
-							if (tZDateText != "")
-								tGT	= tGT +"<tr>"+ tZDateText +"</tr>";
+							if (zCellHTML != "")
+								tGT	= tGT +"<tr>"+ zCellHTML +"</tr>";
 							if (tableBody != "")
 								tGT	= tGT +"<tr>"+ tableBody +"</tr>";
 							tGT		= tGT + tableRowHTML.ToString() +"</table><br></br>";		//end of table
@@ -1049,17 +1049,17 @@ namespace DALNORIA.Vantage.AddIn
 						{
 							if (zNodeName == dateNode)
 							{
-								tZDateText	= string.Format(dZStyle,zNodeCellCount,GetDateNodeVal(prevZValue,stockNodeVal,zStockCellAddress));
+								zCellHTML	= string.Format(dZStyle,zNodeCellCount,GetDateNodeVal(prevZValue,stockNodeVal,zStockCellAddress));
 							}
 							else if (zNodeName == symbolNode)
 							{
-								tZDateText	= string.Format(tZStyle,zNodeCellCount,GetSymbolAddress(prevZValue,curRowNumber,curColNumber));
+								zCellHTML	= string.Format(tZStyle,zNodeCellCount,GetSymbolAddress(prevZValue,curRowNumber,curColNumber));
 							}
 							else
 							{
-								tZDateText	= string.Format(tZStyle,zNodeCellCount,prevZValue);
+								zCellHTML	= string.Format(tZStyle,zNodeCellCount,prevZValue);
 							}
-							tBlank	+= tZDateText;
+							tBlank	+= zCellHTML;
 						}
 						//shift the col for the next z node values.
 						if (!bNewRow)
@@ -1070,7 +1070,7 @@ namespace DALNORIA.Vantage.AddIn
 						}
 					}
 					
-					prevZValue			= zNodeHT;
+					prevZValue			= zNodeVal;
 					zNodeCellCount		= 0;			
 				}
 
@@ -1087,8 +1087,8 @@ namespace DALNORIA.Vantage.AddIn
 
 				switch (stockAxis)
 				{
-					case 'Z'	: curRowNumber = sheetStartRow; curColNumber = initialXPos; stockNodeVal = zNodeHT; break;
-					case 'Y'	: curRowNumber = sheetStartRow; if (zNodeHT != "" && yNodeVal != "") curRowNumber++; curColNumber = xColCount; stockNodeVal = yNodeVal; break;
+					case 'Z'	: curRowNumber = sheetStartRow; curColNumber = initialXPos; stockNodeVal = zNodeVal; break;
+					case 'Y'	: curRowNumber = sheetStartRow; if (zNodeVal != "" && yNodeVal != "") curRowNumber++; curColNumber = xColCount; stockNodeVal = yNodeVal; break;
 					case 'X'	: curRowNumber = yRowCount; curColNumber = xlStartCol; stockNodeVal = xNodeVal; break;
 					default		: break;
 				}
@@ -1112,7 +1112,7 @@ namespace DALNORIA.Vantage.AddIn
 				switch (dateAxis)
 				{
 					case 'Z'	: dateRow = sheetStartRow; dateCol = initialXPos; break;
-					case 'Y'	: dateRow = sheetStartRow; if (zNodeHT != "" && yNodeVal !="") dateRow++; dateCol = xColCount; break;
+					case 'Y'	: dateRow = sheetStartRow; if (zNodeVal != "" && yNodeVal !="") dateRow++; dateCol = xColCount; break;
 					case 'X'	: dateRow = yRowCount; dateCol = xlStartCol; break;
 					default		: break;
 				}
