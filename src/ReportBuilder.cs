@@ -758,9 +758,8 @@ namespace DALNORIA.Vantage.AddIn
 				// Relative dates such as "Q-1" keep their text up to and including the sign and
 				// the date cell is concatenated in Excel, e.g. "Q-"&$A5. With no sign, the whole
 				// title plus "-" is used. A title ending in its only sign is left unchanged.
-				string tDynDate = tDateTitle;
 				char[] sChar = {'-','+'};
-				int signIdx = tDynDate.IndexOfAny(sChar);
+				int signIdx = tDateTitle.IndexOfAny(sChar);
 				signIdx += 1;
 				string sign = "";
 				if (signIdx < tDateTitle.Length)
@@ -1148,9 +1147,8 @@ namespace DALNORIA.Vantage.AddIn
 				}
 
 				excelFormula = dStr.Replace("\"" + stockNodeVal + "\"", zStockCellAddress);
-				string tDynDate = tDateTitle;
 				char[] sChar = {'-','+'};
-				int signIdx = tDynDate.IndexOfAny(sChar);
+				int signIdx = tDateTitle.IndexOfAny(sChar);
 				signIdx += 1;
 				string sign = "";
 				if (signIdx < tDateTitle.Length)
