@@ -19,8 +19,7 @@ namespace DALNORIA.Vantage.AddIn
 		/// </summary>
 		protected override void OnMouseDown(MouseEventArgs e)
 			{
-			Point pnt = new Point(e.X, e.Y);
-			HitTestInfo hitinfo = this.HitTest(pnt);
+			HitTestInfo hitinfo = this.HitTest(new Point(e.X, e.Y));
 			
 			//disable the column resizing:
 			if (hitinfo.Type == HitTestType.ColumnHeader ||
