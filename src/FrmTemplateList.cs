@@ -210,13 +210,13 @@ namespace DALNORIA.Vantage.AddIn
 					bool displayAlerts = XL.Application.DisplayAlerts;
 					XL.Application.DisplayAlerts = false;
 
-					foreach(FileInfo dirinfo in templates)
+					foreach(FileInfo template in templates)
 					{
 						// The node text drops the file's extension, whatever its case or length,
 						// while the Tag keeps the full file name that OpenTemplate needs.
-						templateName = Path.GetFileNameWithoutExtension(dirinfo.Name);
+						templateName = Path.GetFileNameWithoutExtension(template.Name);
 						tn = new TreeNode(templateName);
-						tn.Tag = dirinfo.Name;
+						tn.Tag = template.Name;
 						rootNodeCollection.Add(tn);
 					}
 					XL.Application.DisplayAlerts = displayAlerts;
