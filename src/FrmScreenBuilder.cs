@@ -3378,7 +3378,7 @@ namespace DALNORIA.Vantage.AddIn
                     {
                         screen.ItemId = screenId;
                         VantageData.HTScreens.Add(screen.Name, screen);
-                        newScreenHandler(this); // tell calling form to refresh its list
+                        newScreen(this); // tell calling form to refresh its list
                     }
                 }
                 else
@@ -3401,15 +3401,15 @@ namespace DALNORIA.Vantage.AddIn
 
 		public delegate void NewScreen_EventHandler(object sender);
 		
-		private NewScreen_EventHandler newScreenHandler;
+		private NewScreen_EventHandler newScreen;
 		
 		public event NewScreen_EventHandler NewScreen 
 		{
 			// Subscribe and unsubscribe are serialised by the Synchronized method attribute.
 			[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
-			add { newScreenHandler += value; }
+			add { newScreen += value; }
 			[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
-			remove { newScreenHandler -= value; }
+			remove { newScreen -= value; }
 		}
 		
 
