@@ -147,8 +147,8 @@ namespace DALNORIA.Vantage.AddIn
             {
                 // Passing false deletes the menu permanently, so it is not left behind in the
                 // saved command bars of the next session.
-                bool ignoreTemporary = false;
-                mnuAlveZo.Delete(ignoreTemporary);
+                bool temporary = false;
+                mnuAlveZo.Delete(temporary);
             }
 
             if (null != tbAlveZo)
@@ -736,8 +736,8 @@ namespace DALNORIA.Vantage.AddIn
 			}
 			set 
 			{
-                Bitmap cAutoRefreshOn = null;
-                Bitmap cAutoRefreshOnMask = null;
+                Bitmap cAutoRefresh = null;
+                Bitmap cAutoRefreshMask = null;
 
                 if (value)
 				{
@@ -746,8 +746,8 @@ namespace DALNORIA.Vantage.AddIn
                     this.tbAutoRefresh.State = MsoButtonState.msoButtonDown;
 					this.tbAutoRefresh.TooltipText = "Auto Refresh On";
 
-                    cAutoRefreshOn = global::DALNORIA.Vantage.AddIn.Properties.Resources.AutoRefreshOn;
-                    cAutoRefreshOnMask = global::DALNORIA.Vantage.AddIn.Properties.Resources.AutoRefreshOn_Mask;
+                    cAutoRefresh = global::DALNORIA.Vantage.AddIn.Properties.Resources.AutoRefreshOn;
+                    cAutoRefreshMask = global::DALNORIA.Vantage.AddIn.Properties.Resources.AutoRefreshOn_Mask;
 				}
 				else
 				{
@@ -756,12 +756,12 @@ namespace DALNORIA.Vantage.AddIn
 					this.tbAutoRefresh.State = MsoButtonState.msoButtonUp;
 					this.tbAutoRefresh.TooltipText = "Auto Refresh Off";
 
-                    cAutoRefreshOn = global::DALNORIA.Vantage.AddIn.Properties.Resources.AutoRefreshOff;
-                    cAutoRefreshOnMask = global::DALNORIA.Vantage.AddIn.Properties.Resources.AutoRefreshOff_Mask;
+                    cAutoRefresh = global::DALNORIA.Vantage.AddIn.Properties.Resources.AutoRefreshOff;
+                    cAutoRefreshMask = global::DALNORIA.Vantage.AddIn.Properties.Resources.AutoRefreshOff_Mask;
 				}
 
-                this.SetImage(this.btnAutoRefresh, cAutoRefreshOn, cAutoRefreshOnMask);
-                this.SetImage(this.tbAutoRefresh, cAutoRefreshOn, cAutoRefreshOnMask);
+                this.SetImage(this.btnAutoRefresh, cAutoRefresh, cAutoRefreshMask);
+                this.SetImage(this.tbAutoRefresh, cAutoRefresh, cAutoRefreshMask);
 			}
 		}
 
@@ -775,9 +775,9 @@ namespace DALNORIA.Vantage.AddIn
             {
                 // Edit mode is inferred from the built-in Standard toolbar: a disabled "Open"
                 // control means edit mode. This throws if no control has that caption.
-                CommandBarButton tbMenuSaveButton = (CommandBarButton)this.tbStandard.Controls["Open"];
+                CommandBarButton tbMenuOpenButton = (CommandBarButton)this.tbStandard.Controls["Open"];
 
-                return !tbMenuSaveButton.Enabled;
+                return !tbMenuOpenButton.Enabled;
             }
             return false;
         }
