@@ -247,7 +247,7 @@ namespace DALNORIA.Vantage.AddIn
                 object ktitle = "VELTETRA Vantage";
                 // Indexing AddIns by a title that is not registered throws, so the catch is the
                 // "not yet added" path and registers the .xla from XL.AddInFullPath.
-                addIn = (Microsoft.Office.Interop.Excel.AddIn)XLApp.AddIns[ktitle];
+                addIn = XLApp.AddIns[ktitle];
             }
             catch
             {
