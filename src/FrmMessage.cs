@@ -54,9 +54,9 @@ namespace DALNORIA.Vantage.AddIn
             pictCancel.Visible = false;
 
             pictCancel.Image = bmpCancel;
-            Bitmap bmpVai = Resources.TalreRioBanner;
-            bmpVai.MakeTransparent(Color.FromArgb(130, 63, 63));
-            this.BackgroundImage = bmpVai;
+            Bitmap bmpBanner = Resources.TalreRioBanner;
+            bmpBanner.MakeTransparent(Color.FromArgb(130, 63, 63));
+            this.BackgroundImage = bmpBanner;
         }
 
 
