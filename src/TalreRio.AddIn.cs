@@ -416,9 +416,9 @@ namespace DALNORIA.Vantage.AddIn
             {
                 string regKeyName = defRegAddInName;
 
-                Microsoft.Win32.RegistryKey usKey = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(regKeyName);
-                if (usKey != null)
-                    return usKey;
+                Microsoft.Win32.RegistryKey addInKey = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(regKeyName);
+                if (addInKey != null)
+                    return addInKey;
 
                 return null;
             }
