@@ -2246,12 +2246,6 @@ namespace DALNORIA.Vantage.AddIn
                 vRow = string.Format(xmlItemNode, dItem.TimeBackType, EscapeXMLChars(dItem.Name));
                 vItems = vItems + vRow;
             }
-            // Set from the stocks selected now, as GetFrequency sets it too.
-            multipleStocks = false;
-            if (this.lstSelStocks.Items.Count > 1)
-            {
-                multipleStocks = true;
-            }
             string dates = "";
 
             ArrayList arrRelDates = null;
