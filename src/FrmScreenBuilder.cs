@@ -162,9 +162,9 @@ namespace DALNORIA.Vantage.AddIn
 		/// </summary>
 		protected override void Dispose( bool disposing )
 		{
-			ScreenBuilder.Screen.RunScreenCompleted -= new System.EventHandler(Screen_RunScreenCompleted);
 			if( disposing )
 			{
+				ScreenBuilder.Screen.RunScreenCompleted -= new System.EventHandler(Screen_RunScreenCompleted);
 				if (components != null) 
 				{
 					components.Dispose();

@@ -51,9 +51,9 @@ namespace DALNORIA.Vantage.AddIn
         /// </summary>
         protected override void Dispose(bool disposing)
         {
-            ScreenBuilder.Screen.RunScreenCompleted -= new EventHandler(Screen_RunScreenCompleted);
             if (disposing)
             {
+                ScreenBuilder.Screen.RunScreenCompleted -= new EventHandler(Screen_RunScreenCompleted);
                 if (components != null)
                 {
                     components.Dispose();
